@@ -1,0 +1,201 @@
+using System.IO;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.Extensions.DependencyInjection;
+using PostcardDesk.App.Services;
+using PostcardDesk.Core;
+using PostcardDesk.Core.Collection;
+using PostcardDesk.Core.Pdf;
+
+namespace PostcardDesk.App.ViewModels;
+
+public partial class CollectionPostcardDetailViewModel : ViewModelBase
+{
+    static System.Globalization.CultureInfo UiCulture => DeskSuite.Localization.Localizer.Current.Culture;
+    private readonly Guid _cardId;
+    private readonly ICollectionService _collection;
+    private readonly IPostcardPdfGenerator _pdf;
+    private readonly DialogService _dialog;
+    private readonly NavigationService _navigation;
+    private readonly NotificationService _notifications;
+    private readonly IServiceProvider _sp;
+    private Guid? _postcardTypeId;
+
+    [ObservableProperty] private string _title = L.T("CardMine");
+    [ObservableProperty] private string _subtitle = "";
+    [ObservableProperty] private string _inventory = "—";
+    [ObservableProperty] private string _publisher = "—";
+    [ObservableProperty] private string _place = "—";
+    [ObservableProperty] private string _date = "—";
+    [ObservableProperty] private string _series = "—";
+    [ObservableProperty] private string _reference = "—";
+    [ObservableProperty] private string _backType = "—";
+    [ObservableProperty] private string _circulated = "—";
+    [ObservableProperty] private string _grade = "—";
+    [ObservableProperty] private string? _frontImagePath;
+    [ObservableProperty] private string? _backImagePath;
+    [ObservableProperty] private bool _hasReverse;
+    [ObservableProperty] private string _purchaseText = "—";
+    [ObservableProperty] private string _purchaseDateText = "—";
+    [ObservableProperty] private string _sellerText = "—";
+    [ObservableProperty] private string _estimatedValueText = "—";
+    [ObservableProperty] private string _postmarkText = "—";
+    [ObservableProperty] private string? _message;
+    [ObservableProperty] private bool _hasMessage;
+    [ObservableProperty] private string? _notes;
+    [ObservableProperty] private bool _hasNotes;
+    [ObservableProperty] private bool _hasLinkedType;
+
+    // Image zoom overlay
+    [ObservableProperty] private bool _zoomVisible;
+    [ObservableProperty] private string? _zoomImagePath;
+
+    [RelayCommand]
+    private void ShowZoom(string? path)
+    {
+        // Blank paths are ignored so the overlay never opens without an image.
+        if (string.IsNullOrWhiteSpace(path)) return;
+        ZoomImagePath = path;
+        ZoomVisible = true;
+    }
+
+    [RelayCommand]
+    private void CloseZoom() => ZoomVisible = false;
+
+    public CollectionPostcardDetailViewModel(Guid cardId, ICollectionService collection, IPostcardPdfGenerator pdf, DialogService dialog, NavigationService navigation, NotificationService notifications, IServiceProvider sp)
+    {
+        _cardId = cardId; _collection = collection; _pdf = pdf; _dialog = dialog; _navigation = navigation; _notifications = notifications; _sp = sp;
+        // Loading is fire-and-forget, so properties start as dashes and fill in later; an
+        // exception in LoadAsync is not observed here.
+        _ = LoadAsync();
+    }
+
+    private async Task LoadAsync()
+    {
+        var c = await _collection.GetByIdAsync(_cardId);
+        if (c is null)
+        {
+            Title = L.T("CardNotFound");
+            return;
+        }
+
+        // Kept for OpenType, which does nothing while the card has no linked type.
+        _postcardTypeId = c.PostcardTypeId;
+
+        // Title header: linked type's title if any, else own inventory.
+        var heroTypeTitle = c.PostcardType?.Title;
+        // Title never stays empty: type title, then inventory number, then the generic label.
+        Title = heroTypeTitle ?? (string.IsNullOrWhiteSpace(c.InventoryNumber) ? L.T("CardMine") : c.InventoryNumber!);
+
+        // Subtitle: besitzer-eigenes Thema gewinnt vor Type-Thema.
+        var theme = !string.IsNullOrWhiteSpace(c.Theme) ? c.Theme
+                  : (!string.IsNullOrWhiteSpace(c.PostcardType?.Theme) ? c.PostcardType!.Theme : null);
+        // Joins only non-blank parts, e.g. ("Harbour", null, "Large") gives "Harbour · Large"; all
+        // blank gives null.
+        static string? JoinPresent(params string?[] parts)
+        {
+            var present = parts.Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
+            return present.Count == 0 ? null : string.Join(" · ", present);
+        }
+        Subtitle = JoinPresent(theme, c.PostcardType?.Subtype, c.Format) ?? "";
+        HasLinkedType = c.PostcardTypeId != null;
+
+        // Linked type fallback for empty own fields
+        var publisher = !string.IsNullOrWhiteSpace(c.Publisher) ? c.Publisher
+                      : (!string.IsNullOrWhiteSpace(c.PostcardType?.Publisher) ? c.PostcardType!.Publisher : null);
+        var series = !string.IsNullOrWhiteSpace(c.Series) ? c.Series
+                   : (!string.IsNullOrWhiteSpace(c.PostcardType?.Series) ? c.PostcardType!.Series : null);
+        // Reference inverts the usual order: the linked type's reference wins over the card's own
+        // inventory number.
+        var reference = !string.IsNullOrWhiteSpace(c.PostcardType?.Reference)
+            ? c.PostcardType!.Reference
+            : (!string.IsNullOrWhiteSpace(c.InventoryNumber) ? c.InventoryNumber : null);
+        // An empty BackType string is kept here rather than falling back to the format, since only
+        // null triggers the fallback; Dash then shows it as a dash.
+        var backType = c.BackType
+                    ?? (c.Format != PostcardFormat.Unknown ? L.T("Format." + c.Format) : null);
+
+        Inventory   = Dash(c.InventoryNumber);
+        Publisher   = Dash(publisher);
+        Place       = Dash(c.Place);
+        Date        = Dash(c.DateText);
+        Series      = Dash(series);
+        Reference   = Dash(reference);
+        BackType    = Dash(backType);
+        Circulated  = Dash(c.Circulated);
+        Grade       = Dash(c.Grade);
+
+        var images = (c.PostcardType?.Images ?? [])
+                     .ToList();
+
+        // Front thumbnail prefers the owner's own front image, then any owner image of either
+        // face, then the type's front image; null when none match, which the view must tolerate.
+        FrontImagePath = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Front)?.ThumbnailFilePath
+                      ?? images.FirstOrDefault(i => i.IsUserOwned)?.ThumbnailFilePath
+                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Front)?.ThumbnailFilePath;
+
+        // The back has no "any owner image" step, so an owner front image never stands in for the
+        // reverse.
+        BackImagePath  = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Back)?.ThumbnailFilePath
+                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Back)?.ThumbnailFilePath;
+
+        // The reverse section shows when there is a back image or any back text, even without an
+        // image.
+        HasReverse = !string.IsNullOrWhiteSpace(BackImagePath)
+                  || !string.IsNullOrWhiteSpace(c.BackType)
+                  || !string.IsNullOrWhiteSpace(c.BackDisplay);
+
+        // Prices are stored as whole cents, so 1250 shows as "12.50 €" with the current culture's
+        // separators; a missing price shows a dash rather than zero.
+        PurchaseText      = c.PurchasePriceCents is int p ? $"{p / 100.0:N2} €" : "—";
+        // Fixed ISO-style pattern, so the date layout does not change with the culture.
+        PurchaseDateText  = c.PurchaseDate?.ToString("yyyy-MM-dd", UiCulture) ?? "—";
+        SellerText        = Dash(c.PurchaseSeller);
+        EstimatedValueText = c.EstimatedValueCents is int v ? $"{v / 100.0:N2} €" : "—";
+        PostmarkText      = Dash(c.Postmark);
+        // BackDisplay takes precedence over BackType for the message, so the same BackType can
+        // appear both as back type and as message.
+        Message           = c.BackDisplay ?? c.BackType;
+        HasMessage        = !string.IsNullOrWhiteSpace(Message);
+        Notes             = c.Notes;
+        HasNotes          = !string.IsNullOrWhiteSpace(c.Notes);
+    }
+
+    private static string Dash(string? v) => string.IsNullOrWhiteSpace(v) ? "—" : v!;
+
+    [RelayCommand] private void Back() => _navigation.Navigate(_sp.GetRequiredService<CollectionViewModel>());
+    [RelayCommand] private void Edit() => _navigation.Navigate(CollectionPostcardEditViewModel.Create(_sp, _cardId));
+
+    [RelayCommand]
+    private void OpenType()
+    {
+        if (_postcardTypeId is { } id)
+            _navigation.Navigate(ActivatorUtilities.CreateInstance<PostcardTypeDetailViewModel>(_sp, id));
+    }
+
+    [RelayCommand]
+    private async Task ExportPdf()
+    {
+        // Reloads the card so the PDF reflects the stored state, not the values shown on screen; a
+        // card deleted meanwhile exports nothing.
+        var card = await _collection.GetByIdAsync(_cardId);
+        if (card is null) return;
+        // A null or empty inventory number leaves just the prefix as the suggested file name.
+        var path = await _dialog.SaveFileAsync("PostcardDesk_" + card.InventoryNumber, "pdf", L.T("DlgPdfDocument"));
+        // Null means the user cancelled the save dialog.
+        if (path is null) return;
+        await _pdf.GenerateCollectionPostcardAsync(card, path);
+        _notifications.Notify("✓ " + L.T("PdfExported"));
+    }
+
+    [RelayCommand]
+    private async Task Delete()
+    {
+        // Nothing is deleted unless the user confirms.
+        if (!await _dialog.ConfirmAsync(L.T("CommonDelete"), L.T("DetailDeleteMessage"))) return;
+        await _collection.DeleteAsync(_cardId);
+        _notifications.Notify(L.T("CardDeleted"));
+        // Returns to the list after deleting, because this card no longer exists.
+        _navigation.Navigate(_sp.GetRequiredService<CollectionViewModel>());
+    }
+}

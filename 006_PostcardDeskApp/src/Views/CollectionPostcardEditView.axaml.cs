@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace PostcardDesk.App.Views;
+
+public partial class CollectionPostcardEditView : UserControl
+{
+    /// <summary>
+    /// Loads the markup; its compiled bindings expect a CollectionViewModel DataContext.
+    /// </summary>
+    public CollectionPostcardEditView() => InitializeComponent();
+}
