@@ -114,10 +114,10 @@ public static class CatalogTerms
     };
 
     /// <summary>
-    /// Unrated gets its own label here; Grade alone returns an empty string for it.
+    /// Unknown (not graded) gets the "unrated" label here; Grade alone returns an empty string for it.
     /// </summary>
     public static string GradeOrUnrated(PostcardGrade g) =>
-        g == PostcardGrade.Unrated ? T("GradeUnrated") : Grade(g);
+        g == PostcardGrade.Unknown ? T("GradeUnrated") : Grade(g);
 
     /// <summary>
     /// Any unmapped storage type falls back to the generic location label.

@@ -1,5 +1,3 @@
-using PostcardDesk.Core.Domain;
-
 namespace PostcardDesk.Core.Dashboard;
 
 /// <summary>

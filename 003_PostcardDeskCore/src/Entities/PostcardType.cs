@@ -1,5 +1,3 @@
-using PostcardDesk.Core.Constants;
-
 namespace PostcardDesk.Core.Entities;
 
 /// <summary>Type canonique de carte référencé par un identifiant de catalogue, sans quantité.</summary>

@@ -1,5 +1,3 @@
-using PostcardDesk.Core.Constants;
-
 namespace PostcardDesk.Core.Entities;
 
 /// <summary>Thème ou catégorie hiérarchique, distinct d'un lieu, chaque entrée pouvant avoir un parent.</summary>

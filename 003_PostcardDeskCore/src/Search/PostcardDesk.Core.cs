@@ -63,4 +63,7 @@ public sealed record PostcardFilter
     public bool? IsForSale { get; init; }
     public bool? IsForTrade { get; init; }
     public bool? IsUnidentified { get; init; }
+
+    /// <summary>True when any criterion but the scope and the query text is set.</summary>
+    public bool HasAnyFilter => this with { Scope = default, Query = null } != new PostcardFilter();
 }
