@@ -87,7 +87,7 @@ public class CatalogueService : ICatalogueService
         // picker.
         var creators = await _db.Creators.AsNoTracking()
             .Where(c => c.Name != ""
-                && (c.Role == CreatorRole.Photographe || c.Role == CreatorRole.Illustrateur))
+                && (c.Role == CreatorRole.Photographer || c.Role == CreatorRole.Illustrator))
             .OrderBy(c => c.Name)
             .Select(c => new FilterOption(c.Id, c.Name))
             .ToListAsync(ct);

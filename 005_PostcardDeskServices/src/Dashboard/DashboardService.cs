@@ -89,9 +89,9 @@ public class DashboardService : IDashboardService
                 c.PostcardType?.Place?.Name, c.PostcardType?.DateDisplay, c.CreatedAt,
                 // Prefer a real front scan; fall back to the reverse, then any image, so a
                 // postcard that only has a reverse scan still shows a visual.
-                c.Images.FirstOrDefault(i => i.Face == PostcardFace.Obverse)?.ThumbnailPath
-                    ?? c.Images.FirstOrDefault(i => i.Face == PostcardFace.Obverse)?.LocalPath
-                    ?? c.Images.FirstOrDefault(i => i.Face == PostcardFace.Reverse)?.LocalPath
+                c.Images.FirstOrDefault(i => i.Face == PostcardFace.Front)?.ThumbnailPath
+                    ?? c.Images.FirstOrDefault(i => i.Face == PostcardFace.Front)?.LocalPath
+                    ?? c.Images.FirstOrDefault(i => i.Face == PostcardFace.Back)?.LocalPath
                     ?? c.Images.FirstOrDefault()?.LocalPath,
                 c.PurchaseDate)).ToList(),
             // "Latest additions" comes from the shared catalogue, not the user's
@@ -100,7 +100,7 @@ public class DashboardService : IDashboardService
             {
                 // Showcase prefers the front thumbnail, then the front full image, then whatever
                 // image comes first.
-                var thumb = t.Images.FirstOrDefault(i => i.Face == PostcardFace.Obverse);
+                var thumb = t.Images.FirstOrDefault(i => i.Face == PostcardFace.Front);
                 return new RecentAcquisition(t.Id, t.Title, t.Publisher?.Name, t.Place?.Name,
                     t.DateDisplay, t.CreatedAt,
                     thumb?.ThumbnailPath ?? thumb?.LocalPath ?? t.Images.FirstOrDefault()?.LocalPath);
@@ -120,11 +120,11 @@ public class DashboardService : IDashboardService
 
     private static readonly Dictionary<PostcardEra, string> EraColors = new()
     {
-        [PostcardEra.Era1880_1900] = "#2C7FDC",
-        [PostcardEra.Era1900_1930] = "#86BB78",
-        [PostcardEra.SovietInterwar] = "#F16D50",
+        [PostcardEra.Precursor] = "#2C7FDC",
+        [PostcardEra.GoldenAge] = "#86BB78",
+        [PostcardEra.Interwar] = "#F16D50",
         [PostcardEra.WWII] = "#67AEF1",
-        [PostcardEra.PostWar] = "#C2A15A",
+        [PostcardEra.SemiModern] = "#C2A15A",
         [PostcardEra.Modern] = "#9B8BD0",
         [PostcardEra.Unknown] = "#C7CDD6",
     };
@@ -175,7 +175,7 @@ public class DashboardService : IDashboardService
     {
         // Prefer a card that has a front scan to show; otherwise any card with a
         // scan; otherwise nothing (back to the empty state).
-        var source = types.FirstOrDefault(x => x.Images.Any(i => i.Face == PostcardFace.Obverse))
+        var source = types.FirstOrDefault(x => x.Images.Any(i => i.Face == PostcardFace.Front))
                      ?? types.FirstOrDefault(x => x.Images.Any());
         return source is null ? null : BuildFeatured(source);
     }
@@ -189,9 +189,9 @@ public class DashboardService : IDashboardService
         // The showcase wall has room for a front and a reverse scan (shown together like
         // the card detail). The front falls back to any image so a card with only one
         // scan still shows.
-        var obverse = t.Images.FirstOrDefault(i => i.Face == PostcardFace.Obverse)
+        var obverse = t.Images.FirstOrDefault(i => i.Face == PostcardFace.Front)
                       ?? t.Images.FirstOrDefault();
-        var reverse = t.Images.FirstOrDefault(i => i.Face == PostcardFace.Reverse);
+        var reverse = t.Images.FirstOrDefault(i => i.Face == PostcardFace.Back);
 
         // Blank parts are dropped before joining, so a card with only a place gives "Place"
         // without stray separators, and one with none gives an empty caption.

@@ -96,7 +96,7 @@ public partial class PostcardFilterService : IPostcardFilterService
         {
             // The catalogue query is reused to collect matching type ids. An exhausted search, or
             // a filter that leaves no types, ends the collection search early with nothing.
-            var (typeQuery, empty) = await BuildCatalogueQueryAsync(filter with { Scope = FilterScope.CurrentPostcard }, ct);
+            var (typeQuery, empty) = await BuildCatalogueQueryAsync(filter with { Scope = FilterScope.Catalogue }, ct);
             if (empty) return Array.Empty<CollectionPostcard>();
             var typeIds = await typeQuery.Select(t => t.Id).ToListAsync(ct);
             typeSet = typeIds.ToHashSet();
