@@ -218,7 +218,7 @@ public partial class CatalogueViewModel : ViewModelBase
             // replace its image.
             if (!_userFront.ContainsKey(typeId))
             {
-                var front = card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Recto)
+                var front = card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Front)
                             ?? card.Images.FirstOrDefault(i => i.IsUserOwned);
                 if (front != null)
                 {
@@ -227,7 +227,7 @@ public partial class CatalogueViewModel : ViewModelBase
             }
             if (!_userBack.ContainsKey(typeId))
             {
-                var back = card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Verso);
+                var back = card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Back);
                 if (back != null)
                 {
                     _userBack[typeId] = back.LocalPath;
@@ -468,8 +468,8 @@ public partial class CatalogueViewModel : ViewModelBase
             DetailTags.Add(color);
         }
 
-        var front = detail.Images.FirstOrDefault(i => i.Face == PostcardFace.Recto) ?? detail.Images.FirstOrDefault();
-        var back = detail.Images.FirstOrDefault(i => i.Face == PostcardFace.Verso);
+        var front = detail.Images.FirstOrDefault(i => i.Face == PostcardFace.Front) ?? detail.Images.FirstOrDefault();
+        var back = detail.Images.FirstOrDefault(i => i.Face == PostcardFace.Back);
         DetailFrontImagePath = front?.LocalPath;
         DetailBackImagePath = back?.LocalPath;
         DetailHasReverse = back is not null;
@@ -478,9 +478,9 @@ public partial class CatalogueViewModel : ViewModelBase
         var owned = entries.FirstOrDefault(c => c.PostcardTypeId == detail.Id);
         if (owned is not null)
         {
-            var ownedFront = owned.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Recto)
+            var ownedFront = owned.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Front)
                              ?? owned.Images.FirstOrDefault(i => i.IsUserOwned);
-            var ownedBack = owned.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Verso);
+            var ownedBack = owned.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Back);
             if (ownedFront != null) DetailFrontImagePath = ownedFront.LocalPath;
             // A user verso enables the reverse toggle even when the catalogue type has no verso
             // image.

@@ -87,9 +87,8 @@ public partial class CollectionPostcardDetailViewModel : ViewModelBase
         // Title never stays empty: type title, then inventory number, then the generic label.
         Title = heroTypeTitle ?? (string.IsNullOrWhiteSpace(c.InventoryNumber) ? L.T("CardMine") : c.InventoryNumber!);
 
-        // Subtitle: besitzer-eigenes Thema gewinnt vor Type-Thema.
-        var theme = !string.IsNullOrWhiteSpace(c.Theme) ? c.Theme
-                  : (!string.IsNullOrWhiteSpace(c.PostcardType?.Theme) ? c.PostcardType!.Theme : null);
+        // Subtitle: Thema des Typs (die Karte selbst hat keines).
+        var theme = c.PostcardType?.PrimaryTheme is { } t ? CatalogTerms.Theme(t) : null;
         // Joins only non-blank parts, e.g. ("Harbour", null, "Large") gives "Harbour · Large"; all
         // blank gives null.
         static string? JoinPresent(params string?[] parts)
@@ -97,65 +96,61 @@ public partial class CollectionPostcardDetailViewModel : ViewModelBase
             var present = parts.Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
             return present.Count == 0 ? null : string.Join(" · ", present);
         }
-        Subtitle = JoinPresent(theme, c.PostcardType?.Subtype, c.Format) ?? "";
+        Subtitle = JoinPresent(theme, c.PostcardType?.FormatName) ?? "";
         HasLinkedType = c.PostcardTypeId != null;
 
-        // Linked type fallback for empty own fields
-        var publisher = !string.IsNullOrWhiteSpace(c.Publisher) ? c.Publisher
-                      : (!string.IsNullOrWhiteSpace(c.PostcardType?.Publisher) ? c.PostcardType!.Publisher : null);
-        var series = !string.IsNullOrWhiteSpace(c.Series) ? c.Series
-                   : (!string.IsNullOrWhiteSpace(c.PostcardType?.Series) ? c.PostcardType!.Series : null);
+        // Publisher and series come from the linked type; the card has none of its own.
+        var publisher = c.PostcardType?.Publisher?.Name;
+        var series = c.PostcardType?.Series?.Name;
         // Reference inverts the usual order: the linked type's reference wins over the card's own
         // inventory number.
-        var reference = !string.IsNullOrWhiteSpace(c.PostcardType?.Reference)
-            ? c.PostcardType!.Reference
+        var reference = !string.IsNullOrWhiteSpace(c.PostcardType?.PublisherReference)
+            ? c.PostcardType!.PublisherReference
             : (!string.IsNullOrWhiteSpace(c.InventoryNumber) ? c.InventoryNumber : null);
-        // An empty BackType string is kept here rather than falling back to the format, since only
-        // null triggers the fallback; Dash then shows it as a dash.
-        var backType = c.BackType
-                    ?? (c.Format != PostcardFormat.Unknown ? L.T("Format." + c.Format) : null);
+        // The back type is the linked type's; a card without one has none.
+        var backType = c.PostcardType is { } type ? CatalogTerms.BackType(type.BackType) : null;
 
         Inventory   = Dash(c.InventoryNumber);
         Publisher   = Dash(publisher);
-        Place       = Dash(c.Place);
-        Date        = Dash(c.DateText);
+        Place       = Dash(c.PostcardType?.Place?.Name);
+        Date        = Dash(c.PostcardType?.DateDisplay);
         Series      = Dash(series);
         Reference   = Dash(reference);
         BackType    = Dash(backType);
-        Circulated  = Dash(c.Circulated);
-        Grade       = Dash(c.Grade);
+        Circulated  = c.IsUsed ? L.T("CommonYes") : L.T("CommonNo");
+        Grade       = Dash(CatalogTerms.Grade(c.OverallGrade));
 
         var images = (c.PostcardType?.Images ?? [])
                      .ToList();
 
         // Front thumbnail prefers the owner's own front image, then any owner image of either
         // face, then the type's front image; null when none match, which the view must tolerate.
-        FrontImagePath = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Front)?.ThumbnailFilePath
-                      ?? images.FirstOrDefault(i => i.IsUserOwned)?.ThumbnailFilePath
-                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Front)?.ThumbnailFilePath;
+        FrontImagePath = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Front)?.ThumbnailPath
+                      ?? images.FirstOrDefault(i => i.IsUserOwned)?.ThumbnailPath
+                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Front)?.ThumbnailPath;
 
         // The back has no "any owner image" step, so an owner front image never stands in for the
         // reverse.
-        BackImagePath  = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Back)?.ThumbnailFilePath
-                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Back)?.ThumbnailFilePath;
+        BackImagePath  = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Back)?.ThumbnailPath
+                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Back)?.ThumbnailPath;
 
         // The reverse section shows when there is a back image or any back text, even without an
         // image.
         HasReverse = !string.IsNullOrWhiteSpace(BackImagePath)
-                  || !string.IsNullOrWhiteSpace(c.BackType)
-                  || !string.IsNullOrWhiteSpace(c.BackDisplay);
+                  || !string.IsNullOrWhiteSpace(backType)
+                  || !string.IsNullOrWhiteSpace(c.MessageTranscription);
 
-        // Prices are stored as whole cents, so 1250 shows as "12.50 €" with the current culture's
+        // Prices show with two decimals, e.g. 12.5 as "12.50 €" with the current culture's
         // separators; a missing price shows a dash rather than zero.
-        PurchaseText      = c.PurchasePriceCents is int p ? $"{p / 100.0:N2} €" : "—";
+        PurchaseText      = c.PurchasePrice is decimal p ? $"{p:N2} €" : "—";
         // Fixed ISO-style pattern, so the date layout does not change with the culture.
         PurchaseDateText  = c.PurchaseDate?.ToString("yyyy-MM-dd", UiCulture) ?? "—";
-        SellerText        = Dash(c.PurchaseSeller);
-        EstimatedValueText = c.EstimatedValueCents is int v ? $"{v / 100.0:N2} €" : "—";
-        PostmarkText      = Dash(c.Postmark);
-        // BackDisplay takes precedence over BackType for the message, so the same BackType can
-        // appear both as back type and as message.
-        Message           = c.BackDisplay ?? c.BackType;
+        SellerText        = Dash(c.Seller);
+        EstimatedValueText = c.EstimatedValue is decimal v ? $"{v:N2} €" : "—";
+        PostmarkText      = Dash(c.PostmarkText);
+        // The transcription takes precedence over the back type for the message, so the same back
+        // type can appear both as back type and as message.
+        Message           = c.MessageTranscription ?? backType;
         HasMessage        = !string.IsNullOrWhiteSpace(Message);
         Notes             = c.Notes;
         HasNotes          = !string.IsNullOrWhiteSpace(c.Notes);

@@ -255,14 +255,14 @@ public partial class CollectionViewModel : ViewModelBase
 
         // Front image order: the user's own recto, then any own image that is not a verso, then
         // the catalogue recto, then any catalogue image.
-        var front = card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Recto)
-                    ?? card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face != PostcardFace.Verso)
-                    ?? type?.Images.FirstOrDefault(i => i.Face == PostcardFace.Recto)
+        var front = card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Front)
+                    ?? card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face != PostcardFace.Back)
+                    ?? type?.Images.FirstOrDefault(i => i.Face == PostcardFace.Front)
                     ?? type?.Images.FirstOrDefault();
         // A back image is used only if it is explicitly a verso, so a card without one shows no
         // back toggle.
-        var back = card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Verso)
-                   ?? type?.Images.FirstOrDefault(i => i.Face == PostcardFace.Verso);
+        var back = card.Images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Back)
+                   ?? type?.Images.FirstOrDefault(i => i.Face == PostcardFace.Back);
 
         DetailFrontImagePath = front?.LocalPath;
         DetailBackImagePath = back?.LocalPath;

@@ -238,10 +238,10 @@ public partial class FilterPanelViewModel : ObservableObject
     /// </summary>
     private static string PlaceIndent(PlaceOption p) => p.Type switch
     {
-        PlaceType.Continent => p.Label,
-        PlaceType.State => "  " + p.Label,
-        PlaceType.Region => "    " + p.Label,
-        PlaceType.City => "      " + p.Label,
+        PlaceType.Country => p.Label,
+        PlaceType.Region => "  " + p.Label,
+        PlaceType.Department => "    " + p.Label,
+        PlaceType.Municipality => "      " + p.Label,
         _ => "        " + p.Label
     };
 

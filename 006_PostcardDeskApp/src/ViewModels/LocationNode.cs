@@ -38,7 +38,7 @@ public class LocationNode : ObservableObject
     }
 
     /// <summary>Nœud racine (« Mes plateaux ») qui porte les emplacements de premier niveau.</summary>
-    public static LocationNode Root => new(Guid.Empty, L.T("TraysRoot"), StorageLocationType.Root, null, null, 0);
+    public static LocationNode Root => new(Guid.Empty, L.T("TraysRoot"), StorageLocationType.Unknown, null, null, 0);
 
     /// <summary>Copie avec le libellé décalé de trois espaces par niveau de profondeur.</summary>
     public LocationNode AsIndented(int depth) => new(

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DeskSuite.UI.Avalonia;
 using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using PostcardDesk.App.Services;
@@ -89,7 +88,7 @@ public partial class MainWindowViewModel : ViewModelBase, ITickerActions
         _selectedLanguage = _language.Available.FirstOrDefault(x => x.Code == _language.Current)!;
         // Every navigation, from the menu or not, updates the shown page and refreshes era counts
         // and the ticker.
-        _navigation.Navigated += (ViewModelBase vm) => { CurrentPage = vm; _ = RefreshEraCountsAsync(); _ = RefreshTickerAsync(); };
+        _navigation.Navigated += (ViewModelBase vm) => { CurrentPage = vm; KeepMenuInStep(vm); _ = RefreshEraCountsAsync(); _ = RefreshTickerAsync(); };
         notifications.Notified += ShowToast;
         _language.Changed += () =>
         {
@@ -287,6 +286,23 @@ public partial class MainWindowViewModel : ViewModelBase, ITickerActions
         => _navigation.Navigate(CollectionPostcardEditViewModel.Create(_sp));
     [RelayCommand]
     private void OpenCollection() => SelectedNav = NavItems.First(n => n.Key == "collection");
+
+    // Le menu suit la page affichée, quelle que soit la voie (recherche, liens, ajout) ; aucune
+    // entrée pour une page hors menu, de sorte qu'un clic sur n'importe quelle entrée navigue.
+    private void KeepMenuInStep(ViewModelBase page)
+    {
+        var key = page switch
+        {
+            DashboardViewModel => "home", CatalogueViewModel => "catalogue", IdentifyViewModel => "identify",
+            CollectionViewModel => "collection", WishlistViewModel => "favorites", ImportExportViewModel => "importexport",
+            StatisticsViewModel => "stats", SettingsViewModel => "settings", TraysViewModel => "trays",
+            ExchangesViewModel => "exchanges", _ => null,
+        };
+        if (SelectedNav?.Key == key) return;
+        _suppressNav = true;
+        try { SelectedNav = NavItems.FirstOrDefault(n => n.Key == key); }
+        finally { _suppressNav = false; }
+    }
 
     private ViewModelBase Resolve(string key) => key switch
     {

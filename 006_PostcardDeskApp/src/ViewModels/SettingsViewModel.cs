@@ -112,13 +112,13 @@ public partial class SettingsViewModel : ViewModelBase
     {
         var s = _license.State;
         IsFull = s.IsUnlocked;
-        // Demo means anything other than Activated, so a trial counts as demo even while IsFull
+        // Demo means anything other than Full, so a trial counts as demo even while IsFull
         // may be true.
-        IsDemo = s.Mode != LicenseMode.Activated;
+        IsDemo = s.Mode != LicenseMode.Full;
         LicenseModeText = s.Mode switch
         {
             LicenseMode.Trial => L.F("SettingsLicenseTrial", s.TrialDaysLeft(DateTime.UtcNow) ?? 0),
-            LicenseMode.Activated => L.T("SettingsLicenseFull"),
+            LicenseMode.Full => L.T("SettingsLicenseFull"),
             _ => L.T("SettingsLicenseLocked"),
         };
         LicenseDetailText = s.Mode == LicenseMode.Trial

@@ -145,12 +145,12 @@ public partial class StatisticsViewModel : ViewModelBase
     // Distinct slice colours for the time-period donut.
     private static readonly Dictionary<PostcardEra, string> EraColors = new()
     {
-        [PostcardEra.PreUnified] = "#2C7FDC",
-        [PostcardEra.DivUndUnv] = "#86BB78",
-        [PostcardEra.Unified] = "#F16D50",
-        [PostcardEra.Modern] = "#67AEF1",
-        [PostcardEra.Before1945] = "#C2A15A",
-        [PostcardEra.From1945] = "#9B8BD0",
+        [PostcardEra.Precursor] = "#2C7FDC",
+        [PostcardEra.GoldenAge] = "#86BB78",
+        [PostcardEra.Interwar] = "#F16D50",
+        [PostcardEra.WWII] = "#67AEF1",
+        [PostcardEra.SemiModern] = "#C2A15A",
+        [PostcardEra.Modern] = "#9B8BD0",
         [PostcardEra.Unknown] = "#C7CDD6",
     };
 }

@@ -178,9 +178,8 @@ public partial class TraysViewModel : ViewModelBase
         SelectedTrayName = node.Name;
         HasSelection = true;
         ShowPicker = false;
-        // Boxes and compartments use 4 columns and every other type uses 5. The value only sets
-        // the grid layout.
-        GridColumns = node.Type is StorageLocationType.Box or StorageLocationType.Compartment ? 4 : 5;
+        // Boxes use 4 columns and every other type uses 5. The value only sets the grid layout.
+        GridColumns = node.Type is StorageLocationType.Box ? 4 : 5;
 
         await RefreshSlotsAsync();
     }
