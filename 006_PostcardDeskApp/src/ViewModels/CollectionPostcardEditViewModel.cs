@@ -552,35 +552,3 @@ public partial class CollectionPostcardEditViewModel : ViewModelBase
     private static string GradeLabel(PostcardGrade g)
         => CatalogTerms.Grade(g == PostcardGrade.Unknown ? PostcardGrade.G : g);
 }
-
-/// <summary>Ligne pour le suivi objectif de l'état d'une carte.</summary>
-public sealed class DefectItem(Core.Condition.PostcardDefect key, string title, string[] severities)
-{
-    public Core.Condition.PostcardDefect Key { get; } = key;
-    public string Title { get; } = title;
-    public string[] Severities { get; } = severities;
-    public bool IsPresent { get; set; }
-    public int SeverityIndex { get; set; }
-
-    /// <summary>
-    /// Each row lists its severities from lightest to heaviest, and the stored severity is the
-    /// position in that list plus one.
-    /// </summary>
-    public static ObservableCollection<DefectItem> BuildCatalog() =>
-    [
-        new(Core.Condition.PostcardDefect.Fold, L.T("EditDefectFold"), [L.T("EditSevShowsPaper"), L.T("EditSevCrease"), L.T("EditSevSevere")]),
-        new(Core.Condition.PostcardDefect.CornerBump, L.T("EditDefectCorner"), [L.T("EditSevLightBlunt"), L.T("EditSevBumpedOver"), L.T("EditSevHeavy")]),
-        new(Core.Condition.PostcardDefect.CornerCrease, L.T("EditDefectCornerCrease"), [L.T("EditSevLight"), L.T("EditSevVisible"), L.T("EditSevHeavy")]),
-        new(Core.Condition.PostcardDefect.EdgeWear, L.T("EditDefectEdgeWear"), [L.T("EditSevLightHair"), L.T("EditSevTape"), L.T("EditSevLoss")]),
-        new(Core.Condition.PostcardDefect.Scratch, L.T("EditDefectScratch"), [L.T("EditSevSurface"), L.T("EditSevTears"), L.T("EditSevDeep")]),
-        new(Core.Condition.PostcardDefect.Stain, L.T("EditDefectStain"), [L.T("EditSevLocal"), L.T("EditSevWater"), L.T("EditSevStrong")]),
-        new(Core.Condition.PostcardDefect.Foxing, L.T("EditDefectFoxing"), [L.T("EditSevDots"), L.T("EditSevBrownish"), L.T("EditSevExtremes")]),
-        new(Core.Condition.PostcardDefect.Fading, L.T("EditDefectFading"), [L.T("EditSevSlight"), L.T("EditSevMarked"), L.T("EditSevGhost")]),
-        new(Core.Condition.PostcardDefect.Tear, L.T("EditDefectTear"), [L.T("EditSevSmallCut"), L.T("EditSevClean"), L.T("EditSevViolent")]),
-        new(Core.Condition.PostcardDefect.TornOff, L.T("EditDefectTornOff"), [L.T("EditSevClean"), L.T("EditSevVisibleRest"), L.T("EditSevPaperLost")]),
-        new(Core.Condition.PostcardDefect.SurfaceLoss, L.T("EditDefectSurfaceLoss"), [L.T("EditSevIrondownward"), L.T("EditSevConsolidated"), L.T("EditSevDeep")]),
-        new(Core.Condition.PostcardDefect.WriteThrough, L.T("EditDefectWriteThrough"), [L.T("EditSevLight"), L.T("EditSevReadable"), L.T("EditSevVisibleHandwrite")]),
-        new(Core.Condition.PostcardDefect.StampResidue, L.T("EditDefectStampResidue"), [L.T("EditSevFewTraces"), L.T("EditSevVisibleOnback"), L.T("EditSevMarked")]),
-        new(Core.Condition.PostcardDefect.Other, L.T("Other"), [L.T("EditSevLight"), L.T("EditSevSignificant")])
-    ];
-}
