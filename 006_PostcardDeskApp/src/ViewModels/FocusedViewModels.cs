@@ -155,7 +155,7 @@ public partial class ImportExportViewModel : ViewModelBase
     [RelayCommand]
     private async Task ExportCsv()
     {
-        var target = await _dialog.SaveFileAsync("PostcardDesk_collection", "csv", L.T(""));
+        var target = await _dialog.SaveFileAsync("PostcardDesk_collection", "csv", L.T("DlgCsvFile"));
         if (target is null)
         {
             return;
