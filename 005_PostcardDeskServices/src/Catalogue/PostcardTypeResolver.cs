@@ -38,6 +38,7 @@ public class PostcardTypeResolver
             .Include(t => t.Publisher)
             .Include(t => t.Place)
             .Include(t => t.PrimaryTheme)
+            .Include(t => t.Series)
             .Where(t => ids.Contains(t.Id))
             .ToListAsync(ct);
         // ToDictionary is safe here because Id is unique per catalogue type.

@@ -255,9 +255,11 @@ public class CollectionService : ICollectionService
     {
         // Counts every card, with no filter.
         var count = await _db.CollectionPostcards.CountAsync(ct);
+        var used = (await _db.CollectionPostcards.Select(c => c.InventoryNumber).ToListAsync(ct)).ToHashSet();
         // The suggestion is row count plus one, padded to four digits: 41 cards give "CP-0042",
-        // and 12345 cards give "CP-12346" with no truncation. It does not check existing numbers,
-        // so after deletions it can repeat a number already in use.
+        // and 12345 cards give "CP-12346" with no truncation. A number already in use (after
+        // deletions) is skipped for the next free one.
+        while (used.Contains($"CP-{(count + 1):0000}")) count++;
         return $"CP-{(count + 1):0000}";
     }
 
