@@ -288,7 +288,7 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
 
                         table.Header(h =>
                         {
-                            HeaderCell(h.Cell(), T("")); // N°
+                            HeaderCell(h.Cell(), T("PdfNumber")); // N°
                             HeaderCell(h.Cell(), T("FieldTitle"));
                             HeaderCell(h.Cell(), T("FieldPublisher"));
                             HeaderCell(h.Cell(), T("PdfPlace"));
@@ -361,7 +361,7 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
         });
     }
 
-    private static string GradeLabel(PostcardGrade g) => g == PostcardGrade.Unspecified ? "—" : CatalogTerms.Grade(g);
+    private static string GradeLabel(PostcardGrade g) => g == PostcardGrade.Unknown ? "—" : CatalogTerms.Grade(g);
 
     private const string Navy = "#1B2A4A";
     private const string Accent = "#2C7FDC";
