@@ -96,7 +96,7 @@ public sealed class PdfTests : IDisposable
         Assert.Equal("Fiche de référence", lines[1]);
         Assert.Contains("Quai des Orfèvres", lines);
         Assert.Contains("Vue animée du quai.", lines);
-        Assert.Contains("Images : BnF — CC0", lines);
+        Assert.Contains(Localizer.Current.Format("PdfImages", "BnF — CC0"), lines);
         var images = page.GetImages().OrderBy(i => i.Bounds.Left).ToList();
         Assert.Equal(2, images.Count);
         Assert.All(images, i => Assert.Equal(200, i.Bounds.Height, 1));       // fitted into the 200 pt row
@@ -133,7 +133,7 @@ public sealed class PdfTests : IDisposable
         var rows = pages.SelectMany(Lines).Where(l => l.StartsWith("CP-")).ToList();
         Assert.Equal(100, rows.Count);
         Assert.Equal("CP-0001Vue 001NeurdeinParisvers 1905Bon5 €", rows[0]);
-        Assert.Contains(Lines(pages[^1]), l => l.StartsWith("Valeurs estimées"));
+        Assert.Contains(Lines(pages[^1]), l => l.StartsWith(Localizer.Current["PdfEstimatedNote"][..12]));
     }
 
     [Fact]
@@ -158,7 +158,7 @@ public sealed class PdfTests : IDisposable
         var all = pages.SelectMany(Lines).ToList();
         Assert.Equal(Enumerable.Range(1, 70).Select(i => $"ligne {i}"), all.Where(l => l.StartsWith("ligne ")));
         Assert.All(pages, p => Assert.Equal("Exporté depuis PostcardDesk", Lines(p)[^1]));
-        Assert.Equal("Carte à identifier", Lines(pages[0])[2]);
+        Assert.Equal(Localizer.Current["CardToIdentify"], Lines(pages[0])[2]);
     }
 
     [Fact]
