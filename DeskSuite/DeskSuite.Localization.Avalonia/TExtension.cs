@@ -4,7 +4,7 @@ using Avalonia.Data;
 namespace DeskSuite.Localization.Avalonia;
 
 /// <summary>
-/// <c>{l:T Key}</c>: the text of a key in the current language, as a binding that follows a
+/// <c>{l:T …}</c>: the text of a key in the current language, as a binding that follows a
 /// language change. Takes a null service provider too (views built in code pass none).
 /// </summary>
 public sealed class TExtension
