@@ -1,0 +1,13 @@
+using Avalonia;
+using Avalonia.Headless;
+
+[assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(PostcardDesk.Tests.App.HeadlessApp))]
+
+namespace PostcardDesk.Tests.App;
+
+/// <summary>The program's own App (its resources and view lookup) on Avalonia's headless platform.</summary>
+public static class HeadlessApp
+{
+    public static AppBuilder BuildAvaloniaApp() =>
+        AppBuilder.Configure<PostcardDesk.App.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+}
