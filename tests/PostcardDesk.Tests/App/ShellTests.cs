@@ -1,5 +1,4 @@
 using System.Globalization;
-using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
@@ -19,16 +18,11 @@ using PostcardDesk.Data;
 using PostcardDesk.Infrastructure;
 using PostcardDesk.Tests.Services;
 
-[assembly: AvaloniaTestApplication(typeof(PostcardDesk.Tests.Shell.ShellTests))]
-
-namespace PostcardDesk.Tests.Shell;
+namespace PostcardDesk.Tests.App;
 
 /// <summary>The program's own App, composition root and start steps, behind the licence window.</summary>
 public sealed class ShellTests : IDisposable
 {
-    public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<PostcardDesk.App.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
-
     private readonly TestData _data = new();
     private readonly CultureInfo[] _cultures =
         [CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture, CultureInfo.DefaultThreadCurrentCulture!, CultureInfo.DefaultThreadCurrentUICulture!];
