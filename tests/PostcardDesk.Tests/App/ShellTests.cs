@@ -13,6 +13,7 @@ using PostcardDesk.App.ViewModels;
 using PostcardDesk.App.Views;
 using PostcardDesk.Core.Collection;
 using PostcardDesk.Core.Entities;
+using PostcardDesk.Core.Interfaces;
 using PostcardDesk.Core.Settings;
 using PostcardDesk.Data;
 using PostcardDesk.Infrastructure;
@@ -199,5 +200,62 @@ public sealed class ShellTests : IDisposable
         Assert.False(main.ShowTicker);
         Assert.True(sp.GetRequiredService<ISettingsStore>().Load().TickerHidden);
         await Settle();
+    }
+
+    [AvaloniaFact]
+    public async Task ExchangesListCardsForSaleTradeOrDuplicateAndOpenThem()
+    {
+        var sp = await Started();
+        var collection = sp.GetRequiredService<ICollectionService>();
+        foreach (var card in new CollectionPostcard[] { new() { IsForSale = true }, new() { IsForTrade = true }, new() { IsDuplicate = true }, new() })
+            await collection.AddAsync(card);
+        var main = Main();
+        main.SelectedNav = main.NavItems.Single(n => n.Key == "exchanges");
+        var page = Assert.IsType<ExchangesViewModel>(main.CurrentPage);
+        await Until(() => page.Items.Count == 3);
+        Assert.Equal(L.F("ExchSummary", 3), page.Summary);
+
+        page.OpenCommand.Execute(page.Items[0]);
+        Assert.IsType<CollectionPostcardDetailViewModel>(main.CurrentPage);
+    }
+
+    /// <summary>An update service whose download fails verification, or waits until cancelled.</summary>
+    private sealed class Download(bool waits) : IUpdateService
+    {
+        public string? Target;
+        public Task<UpdateCheckResult> CheckForUpdateAsync(CancellationToken ct = default) => throw new NotSupportedException();
+        public async Task<bool> DownloadAndVerifyAsync(UpdateManifest manifest, string destinationPath, IProgress<double>? progress = null, CancellationToken ct = default)
+        {
+            Target = destinationPath;
+            if (waits) await Task.Delay(Timeout.Infinite, ct);
+            return false;
+        }
+    }
+
+    [Fact]
+    public async Task UpdateDownloadsIntoTheUpdatesFolderAndDisposingCancels()
+    {
+        var home = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", _data.Root);
+        try
+        {
+            var manifest = new UpdateManifest("0.3.0", "http://127.0.0.1:1/installers/PostcardDesk-0.3.0-setup.exe", "00");
+            var failing = new Download(false);
+            using (var vm = new AppUpdateViewModel(manifest, failing, new AppUpdateInstaller()))
+            {
+                await vm.InstallCommand.ExecuteAsync(null);
+                Assert.Equal((L.T("UpdateVerifyFailed"), false), (vm.Status, vm.IsBusy));
+            }
+            Assert.Equal(Path.Combine(AppUpdateInstaller.DownloadDirectory, "PostcardDesk-0.3.0-setup.exe"), failing.Target);
+            Assert.StartsWith(_data.Root, failing.Target);
+
+            var vm2 = new AppUpdateViewModel(manifest, new Download(true), new AppUpdateInstaller());
+            var install = vm2.InstallCommand.ExecuteAsync(null);
+            Assert.True(vm2.IsBusy);
+            vm2.Dispose();
+            await install.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.False(vm2.IsBusy);
+        }
+        finally { Environment.SetEnvironmentVariable("XDG_DATA_HOME", home); }
     }
 }
