@@ -230,6 +230,9 @@ public partial class TraysViewModel : ViewModelBase
         var position = 0;
         foreach (var p in cards)
         {
+            // Empty slots stand before a card picked into a later slot, so it shows where it was put.
+            while (ShowEmptySlots && position < p.SortOrderInLocation)
+                Slots.Add(new TraySlot(position++, null, null, null, "", null, null, isEmpty: true));
             Slots.Add(new TraySlot(position, p.Id, FrontImage(p), BackImage(p), Label(p),
                                    p.PageNumber, p.SlotNumber, isEmpty: false));
             position++;
@@ -237,7 +240,7 @@ public partial class TraysViewModel : ViewModelBase
 
         // Prázdné podložky se ukáží přepnutím - 9.4.3.
         if (ShowEmptySlots && value.Capacity is { } capacity)
-            for (var i = cards.Count; i < capacity; i++)
+            for (var i = position; i < capacity; i++)
                 Slots.Add(new TraySlot(i, null, null, null, "", null, null, isEmpty: true));
 
         // The capacity text comes from the storage count, not from the number of slots drawn, so
@@ -292,9 +295,9 @@ public partial class TraysViewModel : ViewModelBase
     {
         if (_selectedLocationId is not { } locId) return;
 
-        // The card is added with no position, page or slot; the pending index is reset afterwards
-        // and is not passed to storage.
-        await _storage.AssignAsync(chip.Id, locId, null, null, null);
+        // The card takes the clicked slot's position as its order (none: the end); the pending
+        // index is reset afterwards.
+        await _storage.AssignAsync(chip.Id, locId, null, null, _pendingSlotIndex >= 0 ? _pendingSlotIndex : null);
 
         _pendingSlotIndex = -1;
         ShowPicker = false;
