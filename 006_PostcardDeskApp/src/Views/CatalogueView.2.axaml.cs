@@ -1,7 +1,7 @@
 using Avalonia.Controls;
+using Avalonia.Data.Converters;
 using PostcardDesk.App.Converters;
 using PostcardDesk.App.ViewModels;
-using PostcardDesk.Infrastructure.Catalogue;
 
 namespace PostcardDesk.App.Views;
 
@@ -9,11 +9,18 @@ public partial class CatalogueView : UserControl
 {
     public CatalogueView()
     {
-        // Registered before InitializeComponent so the XAML's resource lookups by these keys
-        // resolve while the markup loads.
-        Resources["PathToBitmapConverter"] = new PathToBitmapConverter();
-        Resources["SegBgConverter"] = new SegBgConverter();
-        Resources["SegFgConverter"] = new SegFgConverter();
         InitializeComponent();
     }
+
+    /// <summary>
+    /// The page has no markup: BuildLayout builds it in code, and the localisation extension takes
+    /// no service provider.
+    /// </summary>
+    private void InitializeComponent() => BuildLayout(null!);
+
+    private static IValueConverter CreatePathToBitmapConverter() => IconConverters.PathToBitmap;
+
+    private static IValueConverter CreateSegBackgroundConverter() => new SegBgConverter();
+
+    private static IValueConverter CreateSegForegroundConverter() => new SegFgConverter();
 }

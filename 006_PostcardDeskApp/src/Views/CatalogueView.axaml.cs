@@ -52,7 +52,7 @@ public partial class CatalogueView : UserControl
         header.Children.Add(title);
 
         var search = new TextBox();
-        search.Bind(TextBox.TextProperty, new Binding("SearchText"));
+        search.Bind(TextBox.TextProperty, new Binding("Query"));
         SetLocalized(search, TextBox.PlaceholderTextProperty, "CatSearchPlaceholder", serviceProvider);
         header.Children.Add(search);
 
@@ -79,25 +79,25 @@ public partial class CatalogueView : UserControl
         pager.Children.Add(pagerControls);
 
         var pageSize = new ComboBox { Width = 90 };
-        pageSize.Bind(ItemsControl.ItemsSourceProperty, new Binding("PageSizes"));
-        pageSize.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("PageSize"));
+        pageSize.Bind(ItemsControl.ItemsSourceProperty, new Binding("PageSizeOptions"));
+        pageSize.Bind(SelectingItemsControl.SelectedItemProperty, new Binding("SelectedPageSize"));
         pagerControls.Children.Add(pageSize);
 
         var previous = new Button { Content = "‹" };
         previous.Classes.Add("ghost");
-        previous.Bind(Button.CommandProperty, new Binding("PreviousPageCommand"));
-        previous.Bind(InputElement.IsEnabledProperty, new Binding("CanGoPrevious"));
+        previous.Bind(Button.CommandProperty, new Binding("PrevPageCommand"));
+        previous.Bind(InputElement.IsEnabledProperty, new Binding("CanPrev"));
         pagerControls.Children.Add(previous);
 
         var pageLabel = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
-        pageLabel.Bind(TextBlock.TextProperty, new Binding("PageLabel"));
+        pageLabel.Bind(TextBlock.TextProperty, new Binding("PageInfo"));
         pageLabel.Classes.Add("muted");
         pagerControls.Children.Add(pageLabel);
 
         var next = new Button { Content = "›" };
         next.Classes.Add("ghost");
         next.Bind(Button.CommandProperty, new Binding("NextPageCommand"));
-        next.Bind(InputElement.IsEnabledProperty, new Binding("CanGoNext"));
+        next.Bind(InputElement.IsEnabledProperty, new Binding("CanNext"));
         pagerControls.Children.Add(next);
 
         var tiles = new ItemsRepeater
@@ -119,7 +119,7 @@ public partial class CatalogueView : UserControl
         Grid.SetColumn(detailBorder, 1);
         detailBorder.Bind(Border.BackgroundProperty, new DynamicResourceExtension("SurfaceBrush"));
         detailBorder.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("BorderBrush"));
-        detailBorder.Bind(Visual.IsVisibleProperty, new Binding("HasSelection"));
+        detailBorder.Bind(Visual.IsVisibleProperty, new Binding("DetailVisible"));
         main.Children.Add(detailBorder);
 
         var detailStack = new StackPanel { Margin = new Thickness(18, 22, 22, 18), Spacing = 14 };
@@ -137,8 +137,8 @@ public partial class CatalogueView : UserControl
 
         var sideGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*"), ColumnSpacing = 4 };
         sideSwitch.Child = sideGrid;
-        sideGrid.Children.Add(CreateSideButton(0, "ShowFrontCommand", "CommonFront", "recto", segBackground, segForeground, serviceProvider));
-        sideGrid.Children.Add(CreateSideButton(1, "ShowBackCommand", "CommonBack", "verso", segBackground, segForeground, serviceProvider));
+        sideGrid.Children.Add(CreateSideButton(0, "ShowRectoCommand", "CommonFront", "recto", segBackground, segForeground, serviceProvider));
+        sideGrid.Children.Add(CreateSideButton(1, "ShowVersoCommand", "CommonBack", "verso", segBackground, segForeground, serviceProvider));
 
         var imageFrame = new Border
         {
@@ -153,26 +153,26 @@ public partial class CatalogueView : UserControl
         imageFrame.Child = imagePanel;
 
         // The front and back zoom buttons sit stacked in one panel and their visibility bindings
-        // are opposites ("!ShowingBack" and "ShowingBack"), so exactly one is shown at a time and
+        // are opposites ("!DetailShowBack" and "DetailShowBack"), so exactly one is shown at a time and
         // only that one receives clicks.
-        var frontButton = CreateZoomButton("FrontImagePath", "!ShowingBack", serviceProvider);
+        var frontButton = CreateZoomButton("DetailFrontImagePath", "!DetailShowBack", serviceProvider);
         var frontImage = new Image { Stretch = Stretch.UniformToFill };
         // The converter parameter is passed as text; the side panel asks for "1200" while the
         // enlarged overlay asks for "1600", so both sizes go through the same converter with
         // different parameters.
-        frontImage.Bind(Image.SourceProperty, new Binding("FrontImagePath") { Converter = pathToBitmap, ConverterParameter = "1200" });
+        frontImage.Bind(Image.SourceProperty, new Binding("DetailFrontImagePath") { Converter = pathToBitmap, ConverterParameter = "1200" });
         frontButton.Content = frontImage;
         imagePanel.Children.Add(frontButton);
 
         // The back button wraps a panel rather than the image alone, so the "no back scan" text
         // can overlay the image area while still sitting inside the zoom button.
-        var backButton = CreateZoomButton("BackImagePath", "ShowingBack", serviceProvider);
+        var backButton = CreateZoomButton("DetailBackImagePath", "DetailShowBack", serviceProvider);
         var backContent = new Panel();
         backButton.Content = backContent;
         imagePanel.Children.Add(backButton);
 
         var backImage = new Image { Stretch = Stretch.UniformToFill };
-        backImage.Bind(Image.SourceProperty, new Binding("BackImagePath") { Converter = pathToBitmap, ConverterParameter = "1200" });
+        backImage.Bind(Image.SourceProperty, new Binding("DetailBackImagePath") { Converter = pathToBitmap, ConverterParameter = "1200" });
         backContent.Children.Add(backImage);
 
         var noBackScan = new TextBlock
@@ -186,7 +186,7 @@ public partial class CatalogueView : UserControl
         noBackScan.Classes.Add("muted");
         // Shown only when the card has no back image; it occupies the same area the back image
         // would fill.
-        noBackScan.Bind(Visual.IsVisibleProperty, new Binding("!HasBackImage"));
+        noBackScan.Bind(Visual.IsVisibleProperty, new Binding("!DetailHasReverse"));
         backContent.Children.Add(noBackScan);
 
         var cardTitle = new TextBlock
@@ -195,28 +195,28 @@ public partial class CatalogueView : UserControl
             FontSize = 16,
             TextWrapping = TextWrapping.Wrap,
         };
-        cardTitle.Bind(TextBlock.TextProperty, new Binding("SelectedTitle"));
+        cardTitle.Bind(TextBlock.TextProperty, new Binding("DetailTitle"));
         detailStack.Children.Add(cardTitle);
 
         var details = new StackPanel { Spacing = 9 };
         detailStack.Children.Add(details);
-        details.Children.Add(CreateDetailRow("IconGlobe", "FieldCountry", "SelectedCountry", false, serviceProvider, out _));
-        details.Children.Add(CreateDetailRow("IconBank", "FieldCity", "SelectedCity", false, serviceProvider, out _));
-        details.Children.Add(CreateDetailRow("IconCalendar", "FieldYear", "SelectedYear", false, serviceProvider, out _));
-        details.Children.Add(CreateDetailRow("IconCatalogue", "FieldPublisher", "SelectedPublisher", false, serviceProvider, out var publisher));
+        details.Children.Add(CreateDetailRow("IconGlobe", "FieldCountry", "DetailCountry", false, serviceProvider, out _));
+        details.Children.Add(CreateDetailRow("IconBank", "FieldCity", "DetailPlace", false, serviceProvider, out _));
+        details.Children.Add(CreateDetailRow("IconCalendar", "FieldYear", "DetailDate", false, serviceProvider, out _));
+        details.Children.Add(CreateDetailRow("IconCatalogue", "FieldPublisher", "DetailPublisher", false, serviceProvider, out var publisher));
         // Only the publisher value is trimmed with an ellipsis; the other single-line values are
         // left untrimmed, and the caption wraps instead.
         publisher.TextTrimming = TextTrimming.CharacterEllipsis;
-        details.Children.Add(CreateDetailRow("IconGrid", "FieldFormat", "SelectedFormat", false, serviceProvider, out _));
-        details.Children.Add(CreateDetailRow("IconLink", "FieldReference", "SelectedReference", false, serviceProvider, out _));
-        details.Children.Add(CreateDetailRow("IconLegend", "FieldCaption", "SelectedCaption", true, serviceProvider, out _));
+        details.Children.Add(CreateDetailRow("IconGrid", "FieldFormat", "DetailFormat", false, serviceProvider, out _));
+        details.Children.Add(CreateDetailRow("IconLink", "FieldReference", "DetailReference", false, serviceProvider, out _));
+        details.Children.Add(CreateDetailRow("IconLegend", "FieldCaption", "DetailCaption", true, serviceProvider, out _));
 
         var tags = new ItemsControl
         {
-            ItemsPanel = BuildTagsPanelTemplate(),
-            ItemTemplate = BuildTagTemplate(),
+            ItemsPanel = TagPanelTemplate,
+            ItemTemplate = TagTemplate,
         };
-        tags.Bind(ItemsControl.ItemsSourceProperty, new Binding("SelectedTags"));
+        tags.Bind(ItemsControl.ItemsSourceProperty, new Binding("DetailTags"));
         detailStack.Children.Add(tags);
 
         var actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
@@ -225,13 +225,13 @@ public partial class CatalogueView : UserControl
         var fullRecord = new Button();
         fullRecord.Classes.Add("ghost");
         SetLocalized(fullRecord, ContentControl.ContentProperty, "CommonFullRecord", serviceProvider);
-        fullRecord.Bind(Button.CommandProperty, new Binding("OpenFullRecordCommand"));
+        fullRecord.Bind(Button.CommandProperty, new Binding("OpenFullFicheCommand"));
         actions.Children.Add(fullRecord);
 
         var add = new Button();
         add.Classes.Add("accent");
         SetLocalized(add, ContentControl.ContentProperty, "CommonAdd", serviceProvider);
-        add.Bind(Button.CommandProperty, new Binding("AddToCollectionCommand"));
+        add.Bind(Button.CommandProperty, new Binding("AddDetailToCollectionCommand"));
         actions.Children.Add(add);
 
         // Enlarged image overlay
@@ -240,7 +240,7 @@ public partial class CatalogueView : UserControl
             Background = new ImmutableSolidColorBrush(Color.FromUInt32(0xE61B2A4A)),
             ZIndex = 100,
         };
-        zoomOverlay.Bind(Visual.IsVisibleProperty, new Binding("IsZoomOpen"));
+        zoomOverlay.Bind(Visual.IsVisibleProperty, new Binding("ZoomVisible"));
         root.Children.Add(zoomOverlay);
 
         // The whole overlay is a single button stretched to fill it, so a click anywhere,
@@ -308,6 +308,15 @@ public partial class CatalogueView : UserControl
             },
         });
 
+        // The selected tile is outlined in the accent colour.
+        Styles.Add(new Style(x => x.OfType<Border>().Class("frame").Class("selected"))
+        {
+            Setters =
+            {
+                new Setter(Border.BorderBrushProperty, new DynamicResourceExtension("AccentBrush")),
+            },
+        });
+
         // Segment buttons are transparent; their selected look comes from the inner face Border,
         // whose brushes are set by the SegBg and SegFg converters.
         Styles.Add(new Style(x => x.OfType<Button>().Class("seg"))
@@ -357,7 +366,7 @@ public partial class CatalogueView : UserControl
 
     /// <summary>
     /// Builds one half of the front/back switch. sideKey ("recto" or "verso") is passed as the
-    /// converter parameter, so each half's colours depend on both ShowingBack and which side that
+    /// converter parameter, so each half's colours depend on both DetailShowBack and which side that
     /// half stands for.
     /// </summary>
     private static Button CreateSideButton(int column, string commandPath, string labelKey, string sideKey,
@@ -373,7 +382,7 @@ public partial class CatalogueView : UserControl
             CornerRadius = new CornerRadius(7),
             Padding = new Thickness(0, 8),
         };
-        face.Bind(Border.BackgroundProperty, new Binding("ShowingBack") { Converter = background, ConverterParameter = sideKey });
+        face.Bind(Border.BackgroundProperty, new Binding("DetailShowBack") { Converter = background, ConverterParameter = sideKey });
         button.Content = face;
 
         var label = new TextBlock
@@ -383,7 +392,7 @@ public partial class CatalogueView : UserControl
             FontWeight = FontWeight.SemiBold,
         };
         SetLocalized(label, TextBlock.TextProperty, labelKey, serviceProvider);
-        label.Bind(TextBlock.ForegroundProperty, new Binding("ShowingBack") { Converter = foreground, ConverterParameter = sideKey });
+        label.Bind(TextBlock.ForegroundProperty, new Binding("DetailShowBack") { Converter = foreground, ConverterParameter = sideKey });
         face.Child = label;
 
         return button;
@@ -401,7 +410,7 @@ public partial class CatalogueView : UserControl
             VerticalAlignment = VerticalAlignment.Stretch,
         };
         button.Classes.Add("imgzoom");
-        button.Bind(Button.CommandProperty, new Binding("ZoomImageCommand"));
+        button.Bind(Button.CommandProperty, new Binding("ShowZoomCommand"));
         button.Bind(Button.CommandParameterProperty, new Binding(imagePath));
         button.Bind(Visual.IsVisibleProperty, new Binding(visibilityPath));
         SetLocalized(button, ToolTip.TipProperty, "CommonEnlarge", serviceProvider);
