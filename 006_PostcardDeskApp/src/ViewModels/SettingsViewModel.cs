@@ -178,9 +178,10 @@ public partial class SettingsViewModel : ViewModelBase
     {
         var result = await _license.DeactivateDeviceAsync();
         LicenseStatus = result.Message;
-        // This notification is raised whatever the result reports; the result's own message is
-        // shown in the status line.
-        _notifications.Notify(L.T("SettingsDeviceDeactivated"));
+        // The notification is raised only when the deactivation succeeded; the result's own
+        // message is shown in the status line either way.
+        if (result.Success)
+            _notifications.Notify(L.T("SettingsDeviceDeactivated"));
         RefreshLicense();
     }
 

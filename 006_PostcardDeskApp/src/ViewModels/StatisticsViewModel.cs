@@ -100,11 +100,10 @@ public partial class StatisticsViewModel : ViewModelBase
                 EraColors.TryGetValue(t.Era, out var hex) ? hex : EraColors[PostcardEra.Unknown]));
 
         // Only cards with a purchase date count towards spending per year. A dated card with no
-        // purchase price throws here, because PurchasePrice!.Value is read without the ?? 0m
-        // fallback used for the totals.
+        // purchase price counts as 0, the same ?? 0m fallback used for the totals.
         var byYear = cards.Where(c => c.PurchaseDate.HasValue)
                           .GroupBy(c => c.PurchaseDate!.Value.Year)
-                          .Select(g => (Year: g.Key, Spend: g.Sum(c => c.PurchasePrice!.Value)))
+                          .Select(g => (Year: g.Key, Spend: g.Sum(c => c.PurchasePrice ?? 0m)))
                           .OrderBy(x => x.Year)
                           .ToList();
         // The longest bar is 100. With no dated cards there is nothing to scale, and an all-zero

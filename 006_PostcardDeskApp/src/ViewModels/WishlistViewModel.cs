@@ -51,6 +51,7 @@ public partial class WishlistViewModel : ViewModelBase
     }
 
     /// <summary>Un clic sur un modèle de la liste le montre (et permet de le retirer).</summary>
+    [RelayCommand]
     public void Open(PostcardTypeListItem item)
     {
         // The item id is passed as an extra constructor argument, and the other dependencies come
