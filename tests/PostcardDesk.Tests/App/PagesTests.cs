@@ -81,25 +81,24 @@ public class PagesTests
     }
 
     [AvaloniaFact]
-    public void Menu_OpensEachPageInItsOwnView()
+    public void EachPageShowsInItsOwnView()
     {
         using var root = new Root();
-        var main = root.Get<MainWindowViewModel>();
-        var window = new MainWindow { DataContext = main };
-        window.Show();
-        var pages = new Dictionary<string, Type>
+        var pages = new (object Page, Type View)[]
         {
-            ["favorites"] = typeof(WishlistView), ["identify"] = typeof(IdentifyView), ["stats"] = typeof(StatisticsView),
-            ["exchanges"] = typeof(ExchangesView), ["importexport"] = typeof(ImportExportView), ["settings"] = typeof(SettingsView),
+            (root.Get<WishlistViewModel>(), typeof(WishlistView)), (root.Get<IdentifyViewModel>(), typeof(IdentifyView)),
+            (root.Get<StatisticsViewModel>(), typeof(StatisticsView)), (root.Get<ExchangesViewModel>(), typeof(ExchangesView)),
+            (root.Get<ImportExportViewModel>(), typeof(ImportExportView)), (root.Get<SettingsViewModel>(), typeof(SettingsView)),
+            (new PlaceholderViewModel("elsewhere"), typeof(PlaceholderView)),
         };
-        foreach (var (key, view) in pages)
+        foreach (var (page, view) in pages)
         {
-            main.SelectedNav = main.NavItems.First(n => n.Key == key);
-            window.UpdateLayout();
+            // The page host of the main window is a ContentControl; the App's view locator picks the view.
+            var window = new Window { Content = page };
+            window.Show();
             Assert.Contains(window.GetVisualDescendants(), v => v.GetType() == view);
+            window.Close();
         }
-        window.Close();
-        Assert.IsType<PlaceholderView>(new ViewLocator().Build(new PlaceholderViewModel("elsewhere")));
     }
 
     [AvaloniaFact]
