@@ -206,7 +206,7 @@ public class PagesTests
     }
 
     [AvaloniaFact]
-    public async Task ImportExport_BackupThenRestoreFromTheChosenZipAfterConfirming_BringsBackADeletedCard()
+    public async Task ImportExport_RestoreFromTheChosenBackupAsksFirstAndOnConfirmBringsBackADeletedCard()
     {
         using var root = new Root();
         var card = await root.AddCard(new CollectionPostcard { PostcardTypeId = Fecamp, InventoryNumber = "NUM-7" });
@@ -219,14 +219,19 @@ public class PagesTests
         Assert.Empty(await root.Get<ICollectionService>().GetAllAsync());
 
         var window = Owner(root, zip);
-        try
+        async Task RestoreAnswering(string button)
         {
             var restore = page.RestoreCommand.ExecuteAsync(null);
             await Until(() => window.OwnedWindows.Count == 1);
-            var confirm = window.OwnedWindows[0].GetVisualDescendants().OfType<Button>()
-                .Single(b => Equals(b.Content, L.T("DlgConfirm")));
-            confirm.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            window.OwnedWindows[0].GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, L.T(button)))
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
             await restore;
+        }
+        try
+        {
+            await RestoreAnswering("CommonCancel");
+            Assert.Empty(await root.Get<ICollectionService>().GetAllAsync());
+            await RestoreAnswering("DlgConfirm");
         }
         finally { window.Close(); }
 
