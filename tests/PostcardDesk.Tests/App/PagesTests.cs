@@ -1,12 +1,10 @@
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
-using Avalonia.Platform.Storage;
 using Avalonia.VisualTree;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
@@ -20,6 +18,7 @@ using PostcardDesk.Core.Collection;
 using PostcardDesk.Core.Entities;
 using PostcardDesk.Core.Interfaces;
 using PostcardDesk.Infrastructure;
+using PostcardDesk.Stubs;
 
 namespace PostcardDesk.Tests.App;
 
@@ -169,37 +168,11 @@ public class PagesTests
         Assert.Equal(L.F("ExchSummary", 1), page.Summary);
     }
 
-    /// <summary>
-    /// Stands in for the system file picker: every pick or save answers one local file. Avalonia's
-    /// storage interfaces are closed to user code, hence a proxy.
-    /// </summary>
-    public class Picker : DispatchProxy
-    {
-        private string _answer = "";
-
-        public static T For<T>(string answer) where T : class
-        {
-            var proxy = Create<T, Picker>();
-            ((Picker)(object)proxy)._answer = answer;
-            return proxy;
-        }
-
-        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
-        {
-            "OpenFilePickerAsync" => Task.FromResult<IReadOnlyList<IStorageFile>>([For<IStorageFile>(_answer)]),
-            "SaveFilePickerAsync" => Task.FromResult<IStorageFile?>(For<IStorageFile>(_answer)),
-            "get_Path" => new Uri(_answer),
-            "Dispose" => null,
-            _ => throw new NotSupportedException(method.Name),
-        };
-    }
-
-    /// <summary>The main window as the dialogs' owner, with file pickers that answer <paramref name="path"/>.</summary>
-    private static Window Owner(Root root, string path)
+    /// <summary>The main window as the dialogs' owner, with the stand-in file pickers.</summary>
+    private static Window Owner(Root root)
     {
         var window = new Window();
-        typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .SetValue(window, Picker.For<IStorageProvider>(path));
+        ChosenFilePicker.Install(window);
         window.Show();
         root.Get<DialogService>().SetOwner(window);
         return window;
@@ -218,9 +191,10 @@ public class PagesTests
         await root.Get<ICollectionService>().DeleteAsync(card);
         Assert.Empty(await root.Get<ICollectionService>().GetAllAsync());
 
-        var window = Owner(root, zip);
+        var window = Owner(root);
         async Task RestoreAnswering(string button)
         {
+            ChosenFilePicker.Next = zip;
             var restore = page.RestoreCommand.ExecuteAsync(null);
             await Until(() => window.OwnedWindows.Count == 1);
             window.OwnedWindows[0].GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, L.T(button)))
@@ -249,7 +223,8 @@ public class PagesTests
         Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target)!);
         var page = root.Get<ImportExportViewModel>();
 
-        var window = Owner(root, target);
+        var window = Owner(root);
+        ChosenFilePicker.Next = target;
         try { await page.ExportCsvCommand.ExecuteAsync(null); }
         finally { window.Close(); }
 
