@@ -128,10 +128,11 @@ public sealed class ShellTests : IDisposable
         main.SelectedNav = main.NavItems[1];
         Assert.IsType<CollectionViewModel>(main.CurrentPage);
 
-        // The window shows the page host's fallback for a page whose view is not in the build yet.
+        // The window's page host finds the page's view by name.
+        main.OpenSettingsCommand.Execute(null);
         var window = new MainWindow { DataContext = main };
         window.Show();
-        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == nameof(CollectionViewModel));
+        Assert.Single(window.GetVisualDescendants().OfType<SettingsView>());
         window.Close();
         await Settle();
     }
