@@ -97,24 +97,28 @@ public partial class DashboardView : UserControl
         var header = new StackPanel { Spacing = 2 };
         header.Children.Add(LocalizedText("NavHome", "h1"));
         header.Children.Add(LocalizedText("DashWelcome", "muted"));
+        // The figures come from the catalogue while nothing is owned; the label says so.
+        var source = BoundText("WidgetsSourceLabel", "muted");
+        source.Bind(Visual.IsVisibleProperty, new Binding("IsCollectionEmpty"));
+        header.Children.Add(source);
         page.Children.Add(header);
 
         var stats = new UniformGrid { Columns = 4 };
-        stats.Children.Add(BuildStatCard("StatBlueBg", "StatBlueFg", "IconCards", "DashTotalCards", "PrimaryValue", new Thickness(0, 0, 14, 0)));
-        stats.Children.Add(BuildStatCard("StatGreenBg", "StatGreenFg", "IconGlobe", "DashCountries", "SecondaryValue", new Thickness(0, 0, 14, 0)));
-        stats.Children.Add(BuildStatCard("StatTanBg", "StatTanFg", "IconBank", "DashCities", "TertiaryValue", new Thickness(0, 0, 14, 0)));
-        stats.Children.Add(BuildStatCard("StatRedBg", "StatRedFg", "IconHeart", "NavFavorites", "QuaternaryValue", null));
+        stats.Children.Add(BuildStatCard("StatBlueBg", "StatBlueFg", "IconCards", "DashTotalCards", "TotalCards", new Thickness(0, 0, 14, 0)));
+        stats.Children.Add(BuildStatCard("StatGreenBg", "StatGreenFg", "IconGlobe", "DashCountries", "CountryCount", new Thickness(0, 0, 14, 0)));
+        stats.Children.Add(BuildStatCard("StatTanBg", "StatTanFg", "IconBank", "DashCities", "MunicipalityCount", new Thickness(0, 0, 14, 0)));
+        stats.Children.Add(BuildStatCard("StatRedBg", "StatRedFg", "IconHeart", "NavFavorites", "FavoriteCount", null));
         page.Children.Add(stats);
 
         var recentCard = new Border();
         recentCard.Classes.Add("card");
-        recentCard.Bind(Visual.IsVisibleProperty, new Binding("HasPeriodData"));
+        recentCard.Bind(Visual.IsVisibleProperty, new Binding("HasRecentAcquisitions"));
         var recentContent = new StackPanel { Spacing = 12 };
         recentContent.Children.Add(BuildSectionHeader("DashRecent", "OpenCollectionCommand"));
         var recentList = new ItemsControl
         {
-            ItemsPanel = new FuncTemplate<Panel?>(() => new StackPanel()),
-            ItemTemplate = new FuncDataTemplate<RecentAcquisition>((item, _) => new Border()),
+            ItemsPanel = CreateRecentTilePanel(),
+            ItemTemplate = CreateRecentTileTemplate(),
         };
         recentList.Bind(ItemsControl.ItemsSourceProperty, new Binding("RecentAcquisitions"));
         recentContent.Children.Add(recentList);
@@ -123,15 +127,15 @@ public partial class DashboardView : UserControl
 
         var discoverCard = new Border();
         discoverCard.Classes.Add("card");
-        discoverCard.Bind(Visual.IsVisibleProperty, new Binding("HasDiscoverData"));
+        discoverCard.Bind(Visual.IsVisibleProperty, new Binding("ShowDiscover"));
         var discoverContent = new StackPanel { Spacing = 12 };
         discoverContent.Children.Add(BuildSectionHeader("DashDiscover", "OpenCatalogueCommand"));
         var discoverList = new ItemsControl
         {
             ItemsPanel = new FuncTemplate<Panel?>(() => new WrapPanel()),
-            ItemTemplate = new FuncDataTemplate<RecentAcquisition>((item, _) => new Border()),
+            ItemTemplate = CreateTileTemplate("OpenDiscoverCommand"),
         };
-        discoverList.Bind(ItemsControl.ItemsSourceProperty, new Binding("DiscoverSuggestions"));
+        discoverList.Bind(ItemsControl.ItemsSourceProperty, new Binding("DiscoverCards"));
         discoverContent.Children.Add(discoverList);
         discoverCard.Child = discoverContent;
         page.Children.Add(discoverCard);
@@ -143,14 +147,16 @@ public partial class DashboardView : UserControl
         page.Children.Add(columns);
 
         var quickActions = new WrapPanel();
-        quickActions.Children.Add(BuildQuickAction("CommonAddCardPlus", "accent", "AddCardCommand"));
+        quickActions.Children.Add(BuildQuickAction("CommonAddCardPlus", "accent", "AddPieceCommand"));
         quickActions.Children.Add(BuildQuickAction("DashQuickCatalogue", "ghost", "OpenCatalogueCommand"));
         quickActions.Children.Add(BuildQuickAction("NavCollection", "ghost", "OpenCollectionCommand"));
+        quickActions.Children.Add(BuildQuickAction("NavFavorites", "ghost", "OpenWishlistCommand"));
         quickActions.Children.Add(BuildQuickAction("NavTrays", "ghost", "OpenTraysCommand"));
-        quickActions.Children.Add(BuildQuickAction("DashPrint", "ghost", "PrintCommand"));
+        quickActions.Children.Add(BuildQuickAction("DashPrint", "ghost", "PrintCollectionCommand"));
+        quickActions.Children.Add(BuildQuickAction("SidebarSaveNow", "ghost", "BackupCommand"));
         page.Children.Add(quickActions);
 
-        var footer = BoundText("StatusText", "muted");
+        var footer = BoundText("SaveStatus", "muted");
         footer.FontSize = 12;
         page.Children.Add(footer);
 
@@ -218,8 +224,8 @@ public partial class DashboardView : UserControl
     }
 
     /// <summary>
-    /// The activity list and its empty message can both show, because the list follows
-    /// RecentAcquisitions while the message follows the inverse of HasPeriodData.
+    /// The activity list follows RecentAcquisitions and its empty message the inverse of
+    /// HasRecentAcquisitions, so one of the two shows.
     /// </summary>
     private Border BuildActivityCard()
     {
@@ -232,7 +238,7 @@ public partial class DashboardView : UserControl
 
         var list = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<RecentAcquisition>((item, _) => new TextBlock()),
+            ItemTemplate = new FuncDataTemplate<RecentAcquisition>((item, _) => (Control)XamlClosure_7.Build_7(new ResourceParents(this))),
         };
         list.Bind(ItemsControl.ItemsSourceProperty, new Binding("RecentAcquisitions"));
         content.Children.Add(list);
@@ -242,7 +248,7 @@ public partial class DashboardView : UserControl
         noActivity.TextWrapping = TextWrapping.Wrap;
         // The "!" prefix negates the bound value in an Avalonia binding path, so this text shows
         // exactly when the recent card above is hidden.
-        noActivity.Bind(Visual.IsVisibleProperty, new Binding("!HasPeriodData"));
+        noActivity.Bind(Visual.IsVisibleProperty, new Binding("!HasRecentAcquisitions"));
         content.Children.Add(noActivity);
 
         card.Child = content;
@@ -275,7 +281,7 @@ public partial class DashboardView : UserControl
         // middle.
         var chartHost = new Grid { Width = 118, Height = 118 };
         var donut = new DonutChart { Width = 118, Height = 118, Thickness = 18 };
-        donut.Bind(DonutChart.SlicesProperty, new Binding("DonutSlices"));
+        donut.Bind(DonutChart.SlicesProperty, new Binding("PeriodDistribution"));
         chartHost.Children.Add(donut);
 
         var centre = new StackPanel
@@ -284,14 +290,14 @@ public partial class DashboardView : UserControl
             HorizontalAlignment = HorizontalAlignment.Center,
             Spacing = 0,
         };
-        var total = BoundText("ChartTotal");
+        var total = BoundText("DistributionCenterValue");
         total.FontSize = 20;
         total.FontWeight = FontWeight.Bold;
         total.HorizontalAlignment = HorizontalAlignment.Center;
         BindResource(total, TextBlock.ForegroundProperty, "TextPrimaryBrush");
         centre.Children.Add(total);
 
-        var overlayText = BoundText("ChartMonthOverlay");
+        var overlayText = BoundText("DistributionCenterLabel");
         overlayText.FontSize = 10;
         overlayText.Classes.Add("muted");
         overlayText.HorizontalAlignment = HorizontalAlignment.Center;
@@ -303,11 +309,11 @@ public partial class DashboardView : UserControl
         {
             VerticalAlignment = VerticalAlignment.Center,
             MinWidth = 130,
-            ItemTemplate = new FuncDataTemplate<PeriodSlice>((item, _) => new Border()),
+            ItemTemplate = new FuncDataTemplate<PeriodSlice>((item, _) => (Control)XamlClosure_7.Build_8(new ResourceParents(this))),
         };
-        // The legend binds to the same DonutSlices as the chart, so legend rows and slices come
-        // from one collection.
-        legend.Bind(ItemsControl.ItemsSourceProperty, new Binding("DonutSlices"));
+        // The legend binds to the same PeriodDistribution as the chart, so legend rows and slices
+        // come from one collection.
+        legend.Bind(ItemsControl.ItemsSourceProperty, new Binding("PeriodDistribution"));
         chartRow.Children.Add(legend);
         content.Children.Add(chartRow);
 
@@ -320,9 +326,9 @@ public partial class DashboardView : UserControl
 
         var topPublishers = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<TopAuthorityItem>((item, _) => new WrapPanel()),
+            ItemTemplate = ProgressRowTemplate,
         };
-        topPublishers.Bind(ItemsControl.ItemsSourceProperty, new Binding("TopPublisherItems"));
+        topPublishers.Bind(ItemsControl.ItemsSourceProperty, new Binding("TopAuthorities"));
         content.Children.Add(topPublishers);
 
         card.Child = content;
@@ -331,14 +337,14 @@ public partial class DashboardView : UserControl
 
     /// <summary>
     /// Builds the featured card in column 4, where columns 1 and 3 of the parent grid are 16 px
-    /// spacers. Visibility follows HasTopPublishers and not any recommendation flag.
+    /// spacers. Visibility follows HasFeatured.
     /// </summary>
     private Border BuildFeaturedCard()
     {
         var card = new Border { VerticalAlignment = VerticalAlignment.Stretch };
         Grid.SetColumn(card, 4);
         card.Classes.Add("card");
-        card.Bind(Visual.IsVisibleProperty, new Binding("HasTopPublishers"));
+        card.Bind(Visual.IsVisibleProperty, new Binding("HasFeatured"));
 
         var content = new StackPanel { Spacing = 10 };
 
@@ -346,6 +352,7 @@ public partial class DashboardView : UserControl
         var title = LocalizedText("DashFeatured", "sectionTitle");
         Grid.SetColumn(title, 0);
         title.VerticalAlignment = VerticalAlignment.Center;
+        title.TextTrimming = TextTrimming.CharacterEllipsis;
         header.Children.Add(title);
 
         var badge = new Border { CornerRadius = new CornerRadius(8), Padding = new Thickness(8, 3, 8, 3) };
@@ -384,13 +391,13 @@ public partial class DashboardView : UserControl
             HorizontalContentAlignment = HorizontalAlignment.Stretch,
             VerticalContentAlignment = VerticalAlignment.Stretch,
         };
-        enlargeButton.Bind(Button.CommandProperty, new Binding("OpenImagePreviewCommand"));
-        enlargeButton.Bind(Button.CommandParameterProperty, new Binding("OpenRecommendationIconPath"));
+        enlargeButton.Bind(Button.CommandProperty, new Binding("ShowZoomCommand"));
+        enlargeButton.Bind(Button.CommandParameterProperty, new Binding("FeaturedFrontImagePath"));
         Localize(enlargeButton, ToolTip.TipProperty, "CommonEnlarge");
         // UniformToFill crops the image to the fixed 150 px height, and ClipToBounds on the frame
         // keeps the overflow inside the rounded corners.
         var thumbnail = new Image { Stretch = Stretch.UniformToFill };
-        thumbnail.Bind(Image.SourceProperty, new Binding("OpenRecommendationIconPath")
+        thumbnail.Bind(Image.SourceProperty, new Binding("FeaturedFrontImagePath")
         {
             Converter = FindStaticResource("PathToBitmap") as IValueConverter,
         });
@@ -398,7 +405,7 @@ public partial class DashboardView : UserControl
         imageFrame.Child = enlargeButton;
         content.Children.Add(imageFrame);
 
-        var recommendationTitle = BoundText("OpenRecommendationTitle");
+        var recommendationTitle = BoundText("FeaturedTitle");
         recommendationTitle.FontWeight = FontWeight.Bold;
         recommendationTitle.FontSize = 15;
         recommendationTitle.TextWrapping = TextWrapping.Wrap;
@@ -411,25 +418,25 @@ public partial class DashboardView : UserControl
             ColumnDefinitions = new ColumnDefinitions("64,*"),
             RowDefinitions = new RowDefinitions("Auto,Auto,Auto,Auto"),
         };
-        AddDetailRow(details, 0, "FieldCity", "OpenRecommendationCity");
-        var publisher = AddDetailRow(details, 1, "FieldPublisher", "OpenRecommendationPublisher");
+        AddDetailRow(details, 0, "FieldCity", "FeaturedPlace");
+        var publisher = AddDetailRow(details, 1, "FieldPublisher", "FeaturedPublisher");
         publisher.TextTrimming = TextTrimming.CharacterEllipsis;
-        AddDetailRow(details, 2, "FieldYear", "OpenRecommendationYear");
-        var notes = AddDetailRow(details, 3, "FieldNotes", "OpenRecommendationNotes");
+        AddDetailRow(details, 2, "FieldYear", "FeaturedDate");
+        var notes = AddDetailRow(details, 3, "FieldNotes", "FeaturedDescription");
         notes.TextWrapping = TextWrapping.Wrap;
         content.Children.Add(details);
 
-        var navigation = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
+        var navigation = new WrapPanel { ItemSpacing = 8, LineSpacing = 8 };
 
         var previous = new Button { Content = "‹" };
         previous.Classes.Add("ghost");
-        previous.Bind(Button.CommandProperty, new Binding("PreviousRecommendationCommand"));
+        previous.Bind(Button.CommandProperty, new Binding("PreviousFeaturedCommand"));
         // The previous and next buttons hide together when there is only one recommendation, while
         // the counter and the open button stay visible.
-        previous.Bind(Visual.IsVisibleProperty, new Binding("HasMultipleRecommendations"));
+        previous.Bind(Visual.IsVisibleProperty, new Binding("CanNavigateFeatured"));
         navigation.Children.Add(previous);
 
-        var counter = BoundText("RecommendationCounterText");
+        var counter = BoundText("FeaturedPosition");
         counter.VerticalAlignment = VerticalAlignment.Center;
         counter.Classes.Add("muted");
         counter.FontSize = 12;
@@ -437,15 +444,21 @@ public partial class DashboardView : UserControl
 
         var next = new Button { Content = "›" };
         next.Classes.Add("ghost");
-        next.Bind(Button.CommandProperty, new Binding("NextRecommendationCommand"));
-        next.Bind(Visual.IsVisibleProperty, new Binding("HasMultipleRecommendations"));
+        next.Bind(Button.CommandProperty, new Binding("NextFeaturedCommand"));
+        next.Bind(Visual.IsVisibleProperty, new Binding("CanNavigateFeatured"));
         navigation.Children.Add(next);
 
         var open = new Button();
         Localize(open, ContentControl.ContentProperty, "CommonOpen");
         open.Classes.Add("accent");
-        open.Bind(Button.CommandProperty, new Binding("OpenRecommendationCommand"));
+        open.Bind(Button.CommandProperty, new Binding("OpenFeaturedCommand"));
         navigation.Children.Add(open);
+        var edit = BuildQuickAction("CommonEdit", "ghost", "ModifierCommand");
+        edit.Margin = new Thickness(0);
+        navigation.Children.Add(edit);
+        var delete = BuildQuickAction("CommonDelete", "ghost", "SupprimerCommand");
+        delete.Margin = new Thickness(0);
+        navigation.Children.Add(delete);
         content.Children.Add(navigation);
 
         card.Child = content;
@@ -485,12 +498,12 @@ public partial class DashboardView : UserControl
 
     /// <summary>
     /// The overlay sits in the root Panel above the ScrollViewer, and ZIndex 100 keeps it on top of
-    /// the page. It fills the whole view when IsImagePreviewOpen is true.
+    /// the page. It fills the whole view when ZoomVisible is true.
     /// </summary>
     private Border BuildImagePreviewOverlay()
     {
         var overlay = new Border();
-        overlay.Bind(Visual.IsVisibleProperty, new Binding("IsImagePreviewOpen"));
+        overlay.Bind(Visual.IsVisibleProperty, new Binding("ZoomVisible"));
         overlay.Background = new ImmutableSolidColorBrush(0xE61B2A4A);
         overlay.ZIndex = 100;
 
@@ -507,13 +520,13 @@ public partial class DashboardView : UserControl
             HorizontalContentAlignment = HorizontalAlignment.Center,
             VerticalContentAlignment = VerticalAlignment.Center,
         };
-        closeButton.Bind(Button.CommandProperty, new Binding("CloseImagePreviewCommand"));
+        closeButton.Bind(Button.CommandProperty, new Binding("CloseZoomCommand"));
         Localize(closeButton, ToolTip.TipProperty, "CommonClickToClose");
 
         var image = new Image { Stretch = Stretch.Uniform };
         // The converter parameter "1600" is passed as a string. How the converter reads it is
         // defined by the converter, not here.
-        image.Bind(Image.SourceProperty, new Binding("PreviewImagePath")
+        image.Bind(Image.SourceProperty, new Binding("ZoomImagePath")
         {
             Converter = FindStaticResource("PathToBitmap") as IValueConverter,
             ConverterParameter = "1600",

@@ -16,46 +16,44 @@ namespace PostcardDesk.App.Views
             Resources["StringToBrush"] = new StringToBrushConverter();
         }
 
-        private static ITemplate<Panel> CreateFolderTilePanel()
-        {
-            return new FuncTemplate<Panel>(() => new WrapPanel());
-        }
-
         private static ITemplate<Panel> CreateRecentTilePanel()
         {
             return new FuncTemplate<Panel>(() => new WrapPanel());
         }
 
-        private IDataTemplate CreateFolderTileTemplate()
-        {
-            return CreateTileTemplate("ToggleFolderCommand");
-        }
-
         private IDataTemplate CreateRecentTileTemplate()
         {
-            return CreateTileTemplate("OpenRecentCommand");
+            return CreateTileTemplate(null);
         }
 
         /// <summary>
-        /// The same template serves folders and recent postcards; only the command name differs.
+        /// The same template serves discover cards and recent postcards; only the command name
+        /// differs. Without a command name the click goes to OnRecentClicked.
         /// </summary>
-        private IDataTemplate CreateTileTemplate(string commandName)
+        private IDataTemplate CreateTileTemplate(string? commandName)
         {
             return new FuncDataTemplate<object>((item, _) =>
             {
                 var button = new Button();
                 button.Classes.Add("tile");
-                // A tile's DataContext is its item, so the command comes from the DataContext of
-                // the nearest ItemsControl; commandName must name a command property there.
-                button.Bind(Button.CommandProperty, new Binding("DataContext." + commandName)
+                if (commandName is null)
                 {
-                    RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+                    button.Click += OnRecentClicked;
+                }
+                else
+                {
+                    // A tile's DataContext is its item, so the command comes from the DataContext of
+                    // the nearest ItemsControl; commandName must name a command property there.
+                    button.Bind(Button.CommandProperty, new Binding("DataContext." + commandName)
                     {
-                        AncestorType = typeof(ItemsControl)
-                    }
-                });
-                // An empty binding passes the item itself as the command parameter.
-                button.Bind(Button.CommandParameterProperty, new Binding());
+                        RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+                        {
+                            AncestorType = typeof(ItemsControl)
+                        }
+                    });
+                    // An empty binding passes the item itself as the command parameter.
+                    button.Bind(Button.CommandParameterProperty, new Binding());
+                }
 
                 var panel = new StackPanel
                 {
@@ -79,7 +77,7 @@ namespace PostcardDesk.App.Views
                 {
                     Stretch = Stretch.UniformToFill
                 };
-                image.Bind(Image.SourceProperty, new Binding("CoverPath")
+                image.Bind(Image.SourceProperty, new Binding("ThumbnailPath")
                 {
                     Converter = Resources["PathToBitmap"] as IValueConverter
                 });
@@ -92,7 +90,7 @@ namespace PostcardDesk.App.Views
                     FontWeight = FontWeight.SemiBold,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
-                name.Bind(TextBlock.TextProperty, new Binding("Name"));
+                name.Bind(TextBlock.TextProperty, new Binding("Title"));
                 panel.Children.Add(name);
 
                 var meta = new TextBlock
@@ -101,7 +99,7 @@ namespace PostcardDesk.App.Views
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
                 meta.Classes.Add("muted");
-                meta.Bind(TextBlock.TextProperty, new Binding("MetaText"));
+                meta.Bind(TextBlock.TextProperty, new Binding("Place"));
                 panel.Children.Add(meta);
 
                 return button;

@@ -6,15 +6,24 @@ using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Media;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace PostcardDesk.App.Views;
 
 public partial class DashboardView : UserControl
 {
-    public DashboardView()
+    /// <summary>
+    /// Stands in for the XAML context the closures were compiled with: their static resources are
+    /// looked up in the view, then in the application.
+    /// </summary>
+    private sealed class ResourceParents(DashboardView view) : IServiceProvider, IAvaloniaXamlIlParentStackProvider
     {
-        InitializeComponent();
+        public IEnumerable<object> Parents => Application.Current is { } app ? [view, app] : [view];
+
+        public object? GetService(Type serviceType) =>
+            serviceType == typeof(IAvaloniaXamlIlParentStackProvider) ? this : null;
     }
 
     private partial class XamlClosure_7
@@ -84,7 +93,7 @@ public partial class DashboardView : UserControl
 
             var valueText = new TextBlock();
             textPanel.Children.Add(valueText);
-            valueText.Bind(TextBlock.TextProperty, new Binding("Value"));
+            valueText.Bind(TextBlock.TextProperty, new Binding("PurchaseText"));
             valueText.FontSize = 11;
             valueText.Classes.Add("muted");
             valueText.TextTrimming = TextTrimming.CharacterEllipsis;
@@ -93,7 +102,7 @@ public partial class DashboardView : UserControl
         }
 
         /// <summary>
-        /// Builds an activity line: the dot and value columns size to content, and the title gets
+        /// Builds a legend line: the dot and value columns size to content, and the title gets
         /// the rest.
         /// </summary>
         public static object Build_8(IServiceProvider serviceProvider)
@@ -117,9 +126,9 @@ public partial class DashboardView : UserControl
             };
             Grid.SetColumn(dot, 0);
             grid.Children.Add(dot);
-            // The dot's brush comes from the item's Kind string through the converter resource. If
-            // that resource is not an IValueConverter, the binding has no converter.
-            var kindBinding = new Binding("Kind")
+            // The dot's brush comes from the item's ColorHex string through the converter resource.
+            // If that resource is not an IValueConverter, the binding has no converter.
+            var kindBinding = new Binding("ColorHex")
             {
                 Converter = new StaticResourceExtension("StringToBrush").ProvideValue(serviceProvider) as IValueConverter
             };
@@ -128,7 +137,7 @@ public partial class DashboardView : UserControl
             var titleText = new TextBlock();
             Grid.SetColumn(titleText, 1);
             grid.Children.Add(titleText);
-            titleText.Bind(TextBlock.TextProperty, new Binding("Title"));
+            titleText.Bind(TextBlock.TextProperty, new Binding("Label"));
             titleText.Margin = new Thickness(7, 0, 0, 0);
             titleText.FontSize = 11;
             titleText.Bind(TextBlock.ForegroundProperty, titleText.GetResourceObservable("TextPrimaryBrush"));
@@ -137,7 +146,7 @@ public partial class DashboardView : UserControl
             var valueText = new TextBlock();
             Grid.SetColumn(valueText, 2);
             grid.Children.Add(valueText);
-            valueText.Bind(TextBlock.TextProperty, new Binding("Value"));
+            valueText.Bind(TextBlock.TextProperty, new Binding("Count"));
             valueText.FontSize = 11;
             valueText.Classes.Add("muted");
             valueText.VerticalAlignment = VerticalAlignment.Center;

@@ -9,16 +9,11 @@ namespace PostcardDesk.App.Views
     public partial class DashboardView : UserControl
     {
         /// <summary>
-        /// Each item gets a fresh row bound to that item, which must offer Label, ValueText and
+        /// Each item gets a fresh row bound to that item, which must offer Label, Count and
         /// Percent.
         /// </summary>
         public static readonly FuncDataTemplate<object> ProgressRowTemplate =
             new FuncDataTemplate<object>((_, _) => BuildProgressRow());
-
-        public DashboardView()
-        {
-            InitializeComponent();
-        }
 
         private static Control BuildProgressRow()
         {
@@ -51,7 +46,7 @@ namespace PostcardDesk.App.Views
                 FontWeight = FontWeight.SemiBold
             };
             Grid.SetColumn(value, 1);
-            value.Bind(TextBlock.TextProperty, new Binding("ValueText"));
+            value.Bind(TextBlock.TextProperty, new Binding("Count"));
             value.Bind(TextBlock.ForegroundProperty, value.GetResourceObservable("AccentBrush"));
             header.Children.Add(value);
 
