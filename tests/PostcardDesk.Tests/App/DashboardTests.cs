@@ -1,0 +1,159 @@
+using System.Reflection;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using Avalonia.Platform.Storage;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using DeskSuite.Localization;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.DependencyInjection;
+using PostcardDesk.App;
+using PostcardDesk.App.Services;
+using PostcardDesk.App.ViewModels;
+using PostcardDesk.App.Views;
+using PostcardDesk.Core.Collection;
+using PostcardDesk.Core.Entities;
+using PostcardDesk.Core.Settings;
+using PostcardDesk.Infrastructure;
+using PostcardDesk.Pdf;
+using UglyToad.PdfPig;
+
+namespace PostcardDesk.Tests.App;
+
+/// <summary>
+/// The home page in MainWindow, on the stand-in catalogue (stubs/catalog) with three cards bought on
+/// 1, 2 and 3 March 2024 (Fécamp, Concarneau, Marseille; the first a favourite).
+/// </summary>
+public sealed class DashboardTests : IDisposable
+{
+    private readonly string _root = Directory.CreateTempSubdirectory("postcarddesk-dash-").FullName;
+    private ServiceProvider? _sp;
+    private Window? _window;
+
+    /// <summary>Loads the data root, starts as the program does and shows MainWindow on the home page.</summary>
+    private async Task<MainWindowViewModel> Home(IStorageProvider? storage = null)
+    {
+        var paths = new AppPaths(_root);
+        paths.EnsureDirectories();
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "PostcardDesk.sln"))) dir = dir.Parent!;
+        using (var conn = new SqliteConnection($"Data Source={paths.CatalogDatabase}"))
+        {
+            conn.Open();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = File.ReadAllText(Path.Combine(dir.FullName, "stubs", "catalog", "catalog.sql"));
+            cmd.ExecuteNonQuery();
+        }
+        _sp = CompositionRoot.Build(paths);
+        _sp.GetRequiredService<ISettingsStore>().Save(new AppSettings { LanguageChosen = true });
+        await CompositionRoot.StartAsync(_sp);
+        var collection = _sp.GetRequiredService<ICollectionService>();
+        foreach (var (type, day) in new[] { (1, 1), (5, 2), (8, 3) })
+        {
+            await collection.AddAsync(new CollectionPostcard
+            {
+                PostcardTypeId = Guid.Parse($"70000000-0000-4000-8000-{type:D12}"),
+                PurchaseDate = new DateOnly(2024, 3, day), IsFavorite = day == 1,
+            });
+            await Task.Delay(5);
+        }
+
+        var main = _sp.GetRequiredService<MainWindowViewModel>();
+        _window = new MainWindow { DataContext = main };
+        // The save dialog's answer: the window's own storage provider, which TopLevel keeps in this field.
+        if (storage is not null) typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(_window, storage);
+        _window.Show();
+        _sp.GetRequiredService<DialogService>().SetOwner(_window);
+        await Until(() => main.CurrentPage is DashboardViewModel { FeaturedPosition: "1 / 3" });
+        return main;
+    }
+
+    private async Task Until(Func<bool> done)
+    {
+        for (var i = 0; i < 250 && !done(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            _window?.UpdateLayout();
+            await Task.Delay(20);
+        }
+        Dispatcher.UIThread.RunJobs();
+        _window?.UpdateLayout();
+        Assert.True(done());
+    }
+
+    private List<string?> Texts(Visual within) =>
+        within.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible).Select(t => t.Text).ToList();
+
+    [AvaloniaFact]
+    public async Task HomePageShowsTheFiguresRecentCardsAndPeriodLegend()
+    {
+        var main = await Home();
+        var home = (DashboardViewModel)main.CurrentPage;
+        var view = _window!.GetVisualDescendants().OfType<DashboardView>().Single();
+
+        // Cards, countries, towns, favourites.
+        Assert.Equal(["3", "1", "3", "1"], view.GetVisualDescendants().OfType<TextBlock>()
+            .Where(t => t.Classes.Contains("statValue")).Select(t => t.Text));
+
+        // Newest first: a tile with title and place, an activity row with the purchase date.
+        var tiles = view.GetVisualDescendants().OfType<Button>().Where(b => b.Classes.Contains("tile")).ToList();
+        Assert.Equal(3, tiles.Count);
+        Assert.Equal(["Marseille — Le Vieux-Port et le pont transbordeur", "Marseille"], Texts(tiles[0]));
+        Assert.Contains("Achetée le 01/03/2024", Texts(view));
+
+        // The legend row of the largest period: colour, label, count (stand-in catalogue: 7 of 12).
+        var row = view.GetVisualDescendants().OfType<Grid>()
+            .Single(g => Texts(g).SequenceEqual(["Âge d'or (1900-1920)", "7"]));
+        Assert.Equal(Color.Parse("#86BB78"), ((ISolidColorBrush)row.GetVisualDescendants().OfType<Avalonia.Controls.Shapes.Ellipse>().Single().Fill!).Color);
+        Assert.Contains("12", Texts(view));
+
+        // A click on a recent tile shows that card as the featured one.
+        tiles[1].RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        await Until(() => home.FeaturedPosition == "2 / 3");
+        Assert.Contains("Concarneau — Le retour des thoniers", Texts(view));
+    }
+
+    /// <summary>Hands out one object for every member call (a stand-in storage provider and file).</summary>
+    public class Answer : DispatchProxy
+    {
+        private Func<string, object?> _on = _ => null;
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => _on(method!.Name);
+
+        public static T For<T>(Func<string, object?> on)
+        {
+            var proxy = Create<T, Answer>();
+            ((Answer)(object)proxy!)._on = on;
+            return proxy;
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task PrintWritesTheCollectionReportWhereTheSaveDialogSays()
+    {
+        var target = Path.Combine(_root, "rapport.pdf");
+        var file = Answer.For<IStorageFile>(m => m == "get_Path" ? new Uri(target) : null);
+        var provider = Answer.For<IStorageProvider>(m => m == "SaveFilePickerAsync" ? Task.FromResult<IStorageFile?>(file) : null);
+        var main = await Home(provider);
+        var print = _window!.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, Localizer.Current["DashPrint"]));
+        print.Command!.Execute(print.CommandParameter);
+        await Until(() => main.ToastMessage == "✓ " + Localizer.Current["DashReportDone"]);
+
+        using var pdf = PdfDocument.Open(target);
+        var text = string.Join(" ", pdf.GetPages().Select(p => p.Text));
+        Assert.Contains("Concarneau", text);
+        Assert.Contains("Marseille", text);
+    }
+
+    public void Dispose()
+    {
+        _window?.Close();
+        _sp?.Dispose();
+        ImagePathResolver.ImagesRoot = null;
+        PostcardPdfGenerator.ImagesRoot = null;
+        SqliteConnection.ClearAllPools();
+        try { Directory.Delete(_root, true); } catch (IOException) { }
+    }
+}
