@@ -6,7 +6,8 @@ namespace PostcardDesk.Tests;
 
 public class LocalizationTests
 {
-    [Fact]
+    /// <summary>On the UI thread, as in the program: views that other tests opened follow the switch.</summary>
+    [Avalonia.Headless.XUnit.AvaloniaFact]
     public void CatalogTermsFollowTheLanguageAndFormatKeysTakeTheirArguments()
     {
         var localizer = Localizer.Current;

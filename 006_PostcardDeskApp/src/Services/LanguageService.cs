@@ -9,10 +9,11 @@ namespace PostcardDesk.App.Services;
 /// <summary>
 /// Langue choisie + application à la culture .NET courante (dates, nombres).
 /// </summary>
-public sealed class LanguageService
+public sealed class LanguageService : IDisposable
 {
     private readonly ISettingsStore _store;
     private readonly Localizer _localizer;
+    private readonly Action _onLanguageChanged;
 
     public LanguageService(ISettingsStore store) : this(store, Localizer.Current)
     {
@@ -28,12 +29,16 @@ public sealed class LanguageService
         ApplyCulture();
         // The culture is reapplied before Changed fires, so listeners already format with the new
         // culture.
-        _localizer.LanguageChanged += () =>
+        _onLanguageChanged = () =>
         {
             ApplyCulture();
             Changed?.Invoke();
         };
+        _localizer.LanguageChanged += _onLanguageChanged;
     }
+
+    /// <summary>Stops following the translator, which outlives the service provider that made this service.</summary>
+    public void Dispose() => _localizer.LanguageChanged -= _onLanguageChanged;
 
     public string Current => _localizer.Language;
     public bool IsEnglish => _localizer.Is("en");

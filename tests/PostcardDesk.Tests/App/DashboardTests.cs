@@ -1,10 +1,8 @@
-using System.Reflection;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.Media;
-using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using DeskSuite.Localization;
@@ -19,6 +17,7 @@ using PostcardDesk.Core.Entities;
 using PostcardDesk.Core.Settings;
 using PostcardDesk.Infrastructure;
 using PostcardDesk.Pdf;
+using PostcardDesk.Stubs;
 using UglyToad.PdfPig;
 
 namespace PostcardDesk.Tests.App;
@@ -34,7 +33,7 @@ public sealed class DashboardTests : IDisposable
     private Window? _window;
 
     /// <summary>Loads the data root, starts as the program does and shows MainWindow on the home page.</summary>
-    private async Task<MainWindowViewModel> Home(IStorageProvider? storage = null)
+    private async Task<MainWindowViewModel> Home()
     {
         var paths = new AppPaths(_root);
         paths.EnsureDirectories();
@@ -63,8 +62,7 @@ public sealed class DashboardTests : IDisposable
 
         var main = _sp.GetRequiredService<MainWindowViewModel>();
         _window = new MainWindow { DataContext = main };
-        // The save dialog's answer: the window's own storage provider, which TopLevel keeps in this field.
-        if (storage is not null) typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(_window, storage);
+        ChosenFilePicker.Install(_window);
         _window.Show();
         _sp.GetRequiredService<DialogService>().SetOwner(_window);
         await Until(() => main.CurrentPage is DashboardViewModel { FeaturedPosition: "1 / 3" });
@@ -116,27 +114,12 @@ public sealed class DashboardTests : IDisposable
         Assert.Contains("Concarneau — Le retour des thoniers", Texts(view));
     }
 
-    /// <summary>Hands out one object for every member call (a stand-in storage provider and file).</summary>
-    public class Answer : DispatchProxy
-    {
-        private Func<string, object?> _on = _ => null;
-        protected override object? Invoke(MethodInfo? method, object?[]? args) => _on(method!.Name);
-
-        public static T For<T>(Func<string, object?> on)
-        {
-            var proxy = Create<T, Answer>();
-            ((Answer)(object)proxy!)._on = on;
-            return proxy;
-        }
-    }
-
     [AvaloniaFact]
     public async Task PrintWritesTheCollectionReportWhereTheSaveDialogSays()
     {
         var target = Path.Combine(_root, "rapport.pdf");
-        var file = Answer.For<IStorageFile>(m => m == "get_Path" ? new Uri(target) : null);
-        var provider = Answer.For<IStorageProvider>(m => m == "SaveFilePickerAsync" ? Task.FromResult<IStorageFile?>(file) : null);
-        var main = await Home(provider);
+        var main = await Home();
+        ChosenFilePicker.Next = target;
         var print = _window!.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, Localizer.Current["DashPrint"]));
         print.Command!.Execute(print.CommandParameter);
         await Until(() => main.ToastMessage == "✓ " + Localizer.Current["DashReportDone"]);
