@@ -323,18 +323,19 @@ public partial class CollectionViewModel : ViewModelBase
     /// Toggle favorite.
     /// </summary>
     [RelayCommand]
-    private async Task ToggleFavorite()
+    private async Task ToggleFavorite(CollectionListItem? card)
     {
-        // Only cards linked to a catalogue type can be marked as wanted.
-        if (SelectedItem is not { PostcardTypeId: { } tid } item) return;
+        // Only cards linked to a catalogue type can be marked as wanted. A card's own heart passes
+        // the card; the preview's heart passes nothing and acts on the selection.
+        if ((card ?? SelectedItem) is not { PostcardTypeId: { } tid } item) return;
 
-        var newValue = !DetailIsFavorite;
+        var newValue = !item.IsFavorite;
         await _sp.GetRequiredService<IWishlistService>().SetWantedAsync(tid, newValue);
         // Keeps the local set in step with the stored wishlist, so later detail loads show the new
         // state without a reload.
         if (newValue) _favoriteTypeIds.Add(tid); else _favoriteTypeIds.Remove(tid);
 
-        DetailIsFavorite = newValue;
+        if (item == SelectedItem) DetailIsFavorite = newValue;
         item.IsFavorite = newValue;
     }
 
@@ -353,9 +354,9 @@ public partial class CollectionViewModel : ViewModelBase
     /// Delete selected async.
     /// </summary>
     [RelayCommand]
-    private async Task DeleteSelected()
+    private async Task DeleteSelected(CollectionListItem? item)
     {
-        var item = SelectedItem;
+        item ??= SelectedItem;
         if (item is null) return;
 
         var confirmed = await _sp.GetRequiredService<DialogService>()
@@ -372,10 +373,10 @@ public partial class CollectionViewModel : ViewModelBase
     /// Edit selected.
     /// </summary>
     [RelayCommand]
-    private void EditSelected()
+    private void EditSelected(CollectionListItem? item)
     {
-        if (SelectedItem is not null)
-            _navigation.Navigate(CollectionPostcardEditViewModel.Create(_sp, collectionPostcardId: SelectedItem.Id));
+        if ((item ?? SelectedItem) is { } card)
+            _navigation.Navigate(CollectionPostcardEditViewModel.Create(_sp, collectionPostcardId: card.Id));
     }
 
     /// <summary>

@@ -7,6 +7,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
 using PostcardDesk.App.Converters;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace PostcardDesk.App.Views;
 
