@@ -120,19 +120,19 @@ public partial class CollectionPostcardDetailViewModel : ViewModelBase
         Circulated  = c.IsUsed ? L.T("CommonYes") : L.T("CommonNo");
         Grade       = Dash(CatalogTerms.Grade(c.OverallGrade));
 
-        var images = (c.PostcardType?.Images ?? [])
+        var images = c.Images.Concat(c.PostcardType?.Images ?? [])
                      .ToList();
 
-        // Front thumbnail prefers the owner's own front image, then any owner image of either
+        // Front image prefers the owner's own front image, then any owner image of either
         // face, then the type's front image; null when none match, which the view must tolerate.
-        FrontImagePath = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Front)?.ThumbnailPath
-                      ?? images.FirstOrDefault(i => i.IsUserOwned)?.ThumbnailPath
-                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Front)?.ThumbnailPath;
+        FrontImagePath = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Front)?.LocalPath
+                      ?? images.FirstOrDefault(i => i.IsUserOwned)?.LocalPath
+                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Front)?.LocalPath;
 
         // The back has no "any owner image" step, so an owner front image never stands in for the
         // reverse.
-        BackImagePath  = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Back)?.ThumbnailPath
-                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Back)?.ThumbnailPath;
+        BackImagePath  = images.FirstOrDefault(i => i.IsUserOwned && i.Face == PostcardFace.Back)?.LocalPath
+                      ?? images.FirstOrDefault(i => i.Face == PostcardFace.Back)?.LocalPath;
 
         // The reverse section shows when there is a back image or any back text, even without an
         // image.
