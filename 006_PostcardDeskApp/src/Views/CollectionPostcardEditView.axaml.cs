@@ -5,7 +5,7 @@ namespace PostcardDesk.App.Views;
 public partial class CollectionPostcardEditView : UserControl
 {
     /// <summary>
-    /// Loads the markup; its compiled bindings expect a CollectionViewModel DataContext.
+    /// Loads the markup; its compiled bindings expect a CollectionPostcardEditViewModel DataContext.
     /// </summary>
     public CollectionPostcardEditView() => InitializeComponent();
 }
