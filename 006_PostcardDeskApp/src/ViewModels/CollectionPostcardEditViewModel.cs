@@ -38,6 +38,7 @@ public partial class CollectionPostcardEditViewModel : ViewModelBase
 
     public bool IsCatalogLinked => _postcardTypeId is not null;
     private Guid? _customTypeId; // carte au catalogue hors ligne rattachée comme type perso
+    private CollectionPostcard? _stored; // la carte chargée : le formulaire garde son rangement
 
     // Édition
     [ObservableProperty] public partial string Title { get; set; } = "";
@@ -181,6 +182,7 @@ public partial class CollectionPostcardEditViewModel : ViewModelBase
     {
         _postcardTypeId = c.PostcardTypeId;
         _customTypeId = c.CustomPostcardTypeId;
+        _stored = c;
         if (c.PostcardType is not null)
         {
             SetTypeHeader(c.PostcardType);
@@ -350,7 +352,9 @@ public partial class CollectionPostcardEditViewModel : ViewModelBase
             IsForSale = IsForSale,
             IsForTrade = IsForTrade,
             IsDuplicate = IsDuplicate,
-            IsUnidentified = IsUnidentified || (_postcardTypeId is null && string.IsNullOrWhiteSpace(Title))
+            IsUnidentified = IsUnidentified || (_postcardTypeId is null && string.IsNullOrWhiteSpace(Title)),
+            StorageLocationId = _stored?.StorageLocationId,
+            StoragePosition = _stored?.StoragePosition
         };
         // A new card carries its images inside the entity passed to AddAsync. An existing card is
         // updated first, and each face is then replaced one by one, only when a photo was picked
