@@ -110,7 +110,7 @@ public static class CompositionRoot
         using (var user = sp.GetRequiredService<UserDbContext>()) SchemaReconciler.Reconcile(user);
         await sp.GetRequiredService<ILicenseEngine>().InitializeAsync();
         sp.GetRequiredService<LanguageService>().ApplyFirstRunDetection();
-        PostcardPdfGenerator.ImagesRoot = paths.Root;
-        ImagePathResolver.ImagesRoot = paths.Root;
+        PostcardPdfGenerator.ImagesRoot = paths.ReferenceImagesDir;
+        ImagePathResolver.ImagesRoot = paths.ReferenceImagesDir;
     }
 }
