@@ -25,6 +25,37 @@ public sealed class TestData : IDisposable
         return context;
     }
 
+    /// <summary>The repository folder, the one holding PostcardDesk.sln.</summary>
+    public static string RepositoryRoot { get; } = FindRepositoryRoot();
+
+    private static string FindRepositoryRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (dir is not null && !File.Exists(Path.Combine(dir.FullName, "PostcardDesk.sln")))
+            dir = dir.Parent;
+        return dir?.FullName ?? throw new DirectoryNotFoundException("No PostcardDesk.sln above " + AppContext.BaseDirectory);
+    }
+
+    /// <summary>
+    /// Loads the catalogue stand-in as the README does: stubs/catalog/catalog.sql into the still empty
+    /// catalogue file and, when a folder is given, its images into that reference-images folder.
+    /// </summary>
+    public static void LoadCatalogStub(string catalogDatabase, string? referenceImagesDir = null)
+    {
+        var stub = Path.Combine(RepositoryRoot, "stubs", "catalog");
+        using (var conn = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={catalogDatabase}"))
+        {
+            conn.Open();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = File.ReadAllText(Path.Combine(stub, "catalog.sql"));
+            cmd.ExecuteNonQuery();
+        }
+        if (referenceImagesDir is null) return;
+        Directory.CreateDirectory(referenceImagesDir);
+        foreach (var image in Directory.GetFiles(Path.Combine(stub, "images")))
+            File.Copy(image, Path.Combine(referenceImagesDir, Path.GetFileName(image)));
+    }
+
     public void Dispose()
     {
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();

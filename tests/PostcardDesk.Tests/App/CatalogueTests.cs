@@ -41,18 +41,7 @@ public sealed class CatalogueTests : IDisposable
     {
         Localizer.Current.SetLanguage("fr");
         paths.EnsureDirectories();
-        var stub = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(stub.FullName, "PostcardDesk.sln"))) stub = stub.Parent!;
-        var catalog = Path.Combine(stub.FullName, "stubs", "catalog");
-        using (var conn = new SqliteConnection($"Data Source={paths.CatalogDatabase}"))
-        {
-            conn.Open();
-            using var cmd = conn.CreateCommand();
-            cmd.CommandText = File.ReadAllText(Path.Combine(catalog, "catalog.sql"));
-            cmd.ExecuteNonQuery();
-        }
-        foreach (var image in Directory.GetFiles(Path.Combine(catalog, "images")))
-            File.Copy(image, Path.Combine(paths.ReferenceImagesDir, Path.GetFileName(image)));
+        TestData.LoadCatalogStub(paths.CatalogDatabase, paths.ReferenceImagesDir);
 
         // What the start does before any window, less the licence and the language of the machine.
         sp = CompositionRoot.Build(paths);

@@ -44,19 +44,8 @@ public class CollectionTests
         public static async Task<Desk> Open()
         {
             var desk = new Desk();
-            var stub = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(stub.FullName, "PostcardDesk.sln"))) stub = stub.Parent!;
-            var catalog = Path.Combine(stub.FullName, "stubs", "catalog");
             desk.Paths.EnsureDirectories();
-            using (var conn = new SqliteConnection($"Data Source={desk.Paths.CatalogDatabase}"))
-            {
-                conn.Open();
-                using var cmd = conn.CreateCommand();
-                cmd.CommandText = File.ReadAllText(Path.Combine(catalog, "catalog.sql"));
-                cmd.ExecuteNonQuery();
-            }
-            foreach (var image in Directory.GetFiles(Path.Combine(catalog, "images")))
-                File.Copy(image, Path.Combine(desk.Paths.ReferenceImagesDir, Path.GetFileName(image)));
+            TestData.LoadCatalogStub(desk.Paths.CatalogDatabase, desk.Paths.ReferenceImagesDir);
             desk.Sp = CompositionRoot.Build(desk.Paths);
             await CompositionRoot.StartAsync(desk.Sp);
             Localizer.Current.SetLanguage("fr");

@@ -37,15 +37,7 @@ public sealed class DashboardTests : IDisposable
     {
         var paths = new AppPaths(_root);
         paths.EnsureDirectories();
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "PostcardDesk.sln"))) dir = dir.Parent!;
-        using (var conn = new SqliteConnection($"Data Source={paths.CatalogDatabase}"))
-        {
-            conn.Open();
-            using var cmd = conn.CreateCommand();
-            cmd.CommandText = File.ReadAllText(Path.Combine(dir.FullName, "stubs", "catalog", "catalog.sql"));
-            cmd.ExecuteNonQuery();
-        }
+        TestData.LoadCatalogStub(paths.CatalogDatabase);
         _sp = CompositionRoot.Build(paths);
         _sp.GetRequiredService<ISettingsStore>().Save(new AppSettings { LanguageChosen = true });
         await CompositionRoot.StartAsync(_sp);

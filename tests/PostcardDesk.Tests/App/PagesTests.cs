@@ -43,18 +43,7 @@ public class PagesTests
         {
             Paths = new AppPaths(Path);
             Directory.CreateDirectory(Paths.DataDir);
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(System.IO.Path.Combine(dir.FullName, "PostcardDesk.sln"))) dir = dir.Parent!;
-            using (var conn = new SqliteConnection($"Data Source={Paths.CatalogDatabase}"))
-            {
-                conn.Open();
-                using var cmd = conn.CreateCommand();
-                cmd.CommandText = File.ReadAllText(System.IO.Path.Combine(dir.FullName, "stubs", "catalog", "catalog.sql"));
-                cmd.ExecuteNonQuery();
-            }
-            Directory.CreateDirectory(Paths.ReferenceImagesDir);
-            foreach (var image in Directory.GetFiles(System.IO.Path.Combine(dir.FullName, "stubs", "catalog", "images")))
-                File.Copy(image, System.IO.Path.Combine(Paths.ReferenceImagesDir, System.IO.Path.GetFileName(image)));
+            TestData.LoadCatalogStub(Paths.CatalogDatabase, Paths.ReferenceImagesDir);
             File.WriteAllText(Paths.SettingsFile, """{ "LanguageChosen": true }""");
             Sp = CompositionRoot.Build(Paths);
             CompositionRoot.StartAsync(Sp).GetAwaiter().GetResult();

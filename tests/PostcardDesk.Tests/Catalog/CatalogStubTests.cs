@@ -9,12 +9,7 @@ namespace PostcardDesk.Tests.Catalog;
 /// <summary>The stand-in catalogue (stubs/catalog) as the program reads it.</summary>
 public class CatalogStubTests
 {
-    private static string Stub(string name)
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "PostcardDesk.sln"))) dir = dir.Parent!;
-        return Path.Combine(dir.FullName, "stubs", "catalog", name);
-    }
+    private static string Stub(string name) => Path.Combine(TestData.RepositoryRoot, "stubs", "catalog", name);
 
     /// <summary>Runs catalog.sql on the still empty catalog.db of the data folder.</summary>
     private static TestData Loaded()
@@ -22,11 +17,7 @@ public class CatalogStubTests
         var data = new TestData();
         try
         {
-            using var conn = new SqliteConnection($"Data Source={data.CatalogPath}");
-            conn.Open();
-            using var cmd = conn.CreateCommand();
-            cmd.CommandText = File.ReadAllText(Stub("catalog.sql"));
-            cmd.ExecuteNonQuery();
+            TestData.LoadCatalogStub(data.CatalogPath);
             return data;
         }
         catch

@@ -80,13 +80,7 @@ public class StringTableTests
         Assert.True(missing.Count == 0, string.Join("\n", missing));
     }
 
-    private static string Root()
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (dir is not null && !File.Exists(Path.Combine(dir.FullName, "PostcardDesk.sln")))
-            dir = dir.Parent;
-        return dir?.FullName ?? throw new DirectoryNotFoundException("No PostcardDesk.sln above " + AppContext.BaseDirectory);
-    }
+    private static string Root() => TestData.RepositoryRoot;
 
     private static Dictionary<string, Dictionary<string, string>> Tables()
     {
