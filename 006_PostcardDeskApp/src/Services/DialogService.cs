@@ -47,7 +47,7 @@ public class DialogService
     }
 
     /// <summary>Boîte d'enregistrement (ex. exporter un site à emporter).</summary>
-    public virtual async Task<string?> SaveFileAsync(string suggestedName, string extension, string filterName)
+    public async Task<string?> SaveFileAsync(string suggestedName, string extension, string filterName)
     {
         if (_owner is null) return null;
         var provider = _owner.StorageProvider;

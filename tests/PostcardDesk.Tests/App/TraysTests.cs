@@ -13,19 +13,13 @@ using PostcardDesk.Core.Entities;
 using PostcardDesk.Core.Storage;
 using PostcardDesk.Data;
 using PostcardDesk.Infrastructure;
+using PostcardDesk.Stubs;
 
 namespace PostcardDesk.Tests.App;
 
 /// <summary>The trays page on the program's own service provider and a temporary data root.</summary>
 public class TraysTests
 {
-    /// <summary>The save dialog answers with a fixed path, as if the user had chosen it.</summary>
-    private sealed class SaveTo(string path) : DialogService
-    {
-        public override Task<string?> SaveFileAsync(string suggestedName, string extension, string filterName) =>
-            Task.FromResult<string?>(path);
-    }
-
     private static ServiceProvider Program(TestData data)
     {
         var paths = new AppPaths(data.Root);
@@ -37,9 +31,9 @@ public class TraysTests
     }
 
     /// <summary>The page loads its tree unawaited in its constructor, and fills the parent list at its end.</summary>
-    private static async Task<TraysViewModel> Page(IServiceProvider sp, params object[] with)
+    private static async Task<TraysViewModel> Page(IServiceProvider sp)
     {
-        var vm = ActivatorUtilities.CreateInstance<TraysViewModel>(sp, with);
+        var vm = ActivatorUtilities.CreateInstance<TraysViewModel>(sp);
         await Until(() => vm.ParentChoices.Count > 0);
         return vm;
     }
@@ -197,9 +191,15 @@ public class TraysTests
         await Card(sp, "CP-3", album, slot: 7);
         await Card(sp, "CP-4", album);
         var file = Path.Combine(data.Root, "labels.txt");
-        var vm = await Page(sp, new SaveTo(file));
+        var vm = await Page(sp);
+        // The save dialog answers the file, as if the user had chosen it.
+        var window = new Window();
+        ChosenFilePicker.Install(window);
+        window.Show();
+        sp.GetRequiredService<DialogService>().SetOwner(window);
 
         await vm.SelectLocationAsync(vm.Tree.Single(n => n.Id == album));
+        ChosenFilePicker.Next = file;
         await vm.ExportLabelsCommand.ExecuteAsync(null);
         Assert.Equal(
             [L.F("TraysLabelsTitle", "Album 1"), new string('-', 40),
@@ -208,7 +208,9 @@ public class TraysTests
             File.ReadAllLines(file));
 
         await vm.SelectLocationAsync(vm.Tree.Single(n => n.Id == empty));
+        ChosenFilePicker.Next = file;
         await vm.ExportLabelsCommand.ExecuteAsync(null);
+        window.Close();
         Assert.Equal([L.F("TraysLabelsTitle", "Vide"), new string('-', 40), L.T("TraysLabelsEmpty")], File.ReadAllLines(file));
     }
 }
