@@ -87,8 +87,12 @@ public partial class CollectionPostcardDetailViewModel : ViewModelBase
         // Title never stays empty: type title, then inventory number, then the generic label.
         Title = heroTypeTitle ?? (string.IsNullOrWhiteSpace(c.InventoryNumber) ? L.T("CardMine") : c.InventoryNumber!);
 
-        // Subtitle: Thema des Typs (die Karte selbst hat keines).
-        var theme = c.PostcardType?.PrimaryTheme is { } t ? CatalogTerms.Theme(t) : null;
+        // The card's own values stand in its custom record, when it has one.
+        var own = c.CustomPostcardTypeId is { } customId ? await _collection.GetCustomTypeAsync(customId) : null;
+
+        // Subtitle: besitzer-eigenes Thema gewinnt vor Type-Thema.
+        var theme = !string.IsNullOrWhiteSpace(own?.Keywords) ? own.Keywords
+                  : (c.PostcardType?.PrimaryTheme is { } t ? CatalogTerms.Theme(t) : null);
         // Joins only non-blank parts, e.g. ("Harbour", null, "Large") gives "Harbour · Large"; all
         // blank gives null.
         static string? JoinPresent(params string?[] parts)
@@ -99,9 +103,11 @@ public partial class CollectionPostcardDetailViewModel : ViewModelBase
         Subtitle = JoinPresent(theme, c.PostcardType?.FormatName) ?? "";
         HasLinkedType = c.PostcardTypeId != null;
 
-        // Publisher and series come from the linked type; the card has none of its own.
-        var publisher = c.PostcardType?.Publisher?.Name;
-        var series = c.PostcardType?.Series?.Name;
+        // Linked type fallback for empty own fields
+        var publisher = !string.IsNullOrWhiteSpace(own?.PublisherName) ? own.PublisherName
+                      : c.PostcardType?.Publisher?.Name;
+        var series = !string.IsNullOrWhiteSpace(own?.SeriesName) ? own.SeriesName
+                   : c.PostcardType?.Series?.Name;
         // Reference inverts the usual order: the linked type's reference wins over the card's own
         // inventory number.
         var reference = !string.IsNullOrWhiteSpace(c.PostcardType?.PublisherReference)
@@ -112,8 +118,8 @@ public partial class CollectionPostcardDetailViewModel : ViewModelBase
 
         Inventory   = Dash(c.InventoryNumber);
         Publisher   = Dash(publisher);
-        Place       = Dash(c.PostcardType?.Place?.Name);
-        Date        = Dash(c.PostcardType?.DateDisplay);
+        Place       = Dash(!string.IsNullOrWhiteSpace(own?.PlaceText) ? own.PlaceText : c.PostcardType?.Place?.Name);
+        Date        = Dash(!string.IsNullOrWhiteSpace(own?.DateDisplay) ? own.DateDisplay : c.PostcardType?.DateDisplay);
         Series      = Dash(series);
         Reference   = Dash(reference);
         BackType    = Dash(backType);

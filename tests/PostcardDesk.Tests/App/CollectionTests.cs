@@ -228,6 +228,26 @@ public class CollectionTests
     }
 
     [AvaloniaFact]
+    public async Task ACardWithoutACatalogueTypeShowsItsOwnPublisherPlaceSeriesAndThemeOnItsPage()
+    {
+        using var desk = await Desk.Open();
+        var form = CollectionPostcardEditViewModel.Create(desk.Sp);
+        var window = Show(form);
+        await Until(() => form.InventoryNumber != "");
+        (form.PublisherName, form.PlaceName, form.SeriesName, form.ThemeName) = ("Éditions du Port", "Dieppe", "Le littoral", "Plage");
+        await form.SaveCommand.ExecuteAsync(null);
+        window.Close();
+
+        var card = Assert.Single(await desk.Get<ICollectionService>().GetAllAsync());
+        var detail = ActivatorUtilities.CreateInstance<CollectionPostcardDetailViewModel>(desk.Sp, card.Id);
+        window = Show(detail);
+        await Until(() => detail.Inventory == card.InventoryNumber);
+        Assert.Equal(["Éditions du Port", "Dieppe", "Le littoral", "Plage"], [detail.Publisher, detail.Place, detail.Series, detail.Subtitle]);
+        Assert.Contains("Éditions du Port", Texts(window));
+        window.Close();
+    }
+
+    [AvaloniaFact]
     public async Task EditingACardThatSitsInATrayKeepsItInTheTrayAtItsPlace()
     {
         using var desk = await Desk.Open();
