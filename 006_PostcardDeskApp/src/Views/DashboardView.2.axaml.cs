@@ -268,6 +268,14 @@ public partial class DashboardView : UserControl
         var content = new StackPanel { Spacing = 14 };
         content.Children.Add(LocalizedText("DashQuickStats", "sectionTitle"));
 
+        // The donut and the top publishers show the catalogue's records ("0") or the owned cards
+        // ("1"); the switch is offered only while something is owned, its half that is on in accent.
+        var scopeSwitch = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
+        scopeSwitch.Bind(Visual.IsVisibleProperty, new Binding("HasCollectionData"));
+        scopeSwitch.Children.Add(BuildScopeButton("DashCenterRecords", 0));
+        scopeSwitch.Children.Add(BuildScopeButton("DashCenterCards", 1));
+        content.Children.Add(scopeSwitch);
+
         var byPeriod = LocalizedText("DashByPeriod");
         byPeriod.FontSize = 13;
         byPeriod.FontWeight = FontWeight.SemiBold;
@@ -484,6 +492,15 @@ public partial class DashboardView : UserControl
         grid.Children.Add(value);
 
         return value;
+    }
+
+    private static Button BuildScopeButton(string labelKey, int scope)
+    {
+        var button = new Button { CommandParameter = scope.ToString() };
+        Localize(button, ContentControl.ContentProperty, labelKey);
+        button.Bind(Button.CommandProperty, new Binding("SelectDistributionScopeCommand"));
+        button.BindClass("accent", new Binding("DistributionScope") { Converter = new FuncValueConverter<int, bool>(s => s == scope) }, null!);
+        return button;
     }
 
     private Button BuildQuickAction(string contentKey, string styleClass, string commandPath)

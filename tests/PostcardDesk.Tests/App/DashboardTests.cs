@@ -107,6 +107,40 @@ public sealed class DashboardTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task ScopeSwitchShowsTheOwnedCardsOrTheCataloguesPeriodsAndPublishersAndHidesWithNoCards()
+    {
+        var main = await Home();
+        DashboardView View() => _window!.GetVisualDescendants().OfType<DashboardView>().Single();
+        Button Half(string key) => View().GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, Localizer.Current[key]));
+        List<string?> QuickStats() => Texts(View().GetVisualDescendants().OfType<Border>()
+            .Single(b => b.Classes.Contains("card") && Texts(b).Contains(Localizer.Current["DashQuickStats"])));
+        var (records, cards) = (Half("DashCenterRecords"), Half("DashCenterCards"));
+        Assert.True(cards.IsEffectivelyVisible && records.Classes.Contains("accent") && !cards.Classes.Contains("accent"));
+        var catalogue = QuickStats();
+        Assert.Equal(["12", "fiches", "Âge d'or (1900-1920)", "7"], catalogue.Skip(4).Take(4));
+
+        // The three cards: all of the golden age, one each of three publishers.
+        cards.Command!.Execute(cards.CommandParameter);
+        await Until(() => cards.Classes.Contains("accent") && !records.Classes.Contains("accent"));
+        var owned = QuickStats();
+        Assert.Equal(["En bref", "fiches", "cartes", "Par époque", "3", "cartes", "Âge d'or (1900-1920)", "3", "Éditeurs les plus présents"], owned.Take(9));
+        Assert.Equal(["1", "1", "1", "A. Duvergier, éditeur", "Kerbiriou frères", "Maison Roustan & Fils"], owned.Skip(9).Order());
+
+        records.Command!.Execute(records.CommandParameter);
+        await Until(() => records.Classes.Contains("accent"));
+        Assert.Equal(catalogue, QuickStats());
+
+        // With no card left, the home page offers no switch and shows the catalogue.
+        var collection = _sp!.GetRequiredService<ICollectionService>();
+        foreach (var card in await collection.GetAllAsync()) await collection.DeleteAsync(card.Id);
+        main.SelectedNav = main.NavItems.First(n => n.Key == "collection");
+        main.SelectedNav = main.NavItems.First(n => n.Key == "home");
+        await Until(() => main.CurrentPage is DashboardViewModel { CatalogueCount: "12", IsCollectionEmpty: true });
+        Assert.False(Half("DashCenterCards").IsEffectivelyVisible);
+        Assert.Equal([catalogue[0], .. catalogue.Skip(3)], QuickStats());
+    }
+
+    [AvaloniaFact]
     public async Task PrintWritesTheCollectionReportWhereTheSaveDialogSays()
     {
         var target = Path.Combine(_root, "rapport.pdf");
