@@ -1,14 +1,17 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.Media;
+using Avalonia.Platform;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using DeskSuite.Localization;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using PostcardDesk.App;
+using PostcardDesk.App.Controls;
 using PostcardDesk.App.Services;
 using PostcardDesk.App.ViewModels;
 using PostcardDesk.App.Views;
@@ -18,6 +21,7 @@ using PostcardDesk.Core.Settings;
 using PostcardDesk.Infrastructure;
 using PostcardDesk.Pdf;
 using PostcardDesk.Stubs;
+using System.Runtime.InteropServices;
 using UglyToad.PdfPig;
 
 namespace PostcardDesk.Tests.App;
@@ -106,6 +110,24 @@ public sealed class DashboardTests : IDisposable
         Assert.Contains("Concarneau — Le retour des thoniers", Texts(view));
     }
 
+    /// <summary>Whether the home page's donut ring, as last rendered, has a pixel of exactly this colour.</summary>
+    private bool RingShows(Color colour)
+    {
+        var donut = _window!.GetVisualDescendants().OfType<DonutChart>().Single();
+        var at = donut.TranslatePoint(default, _window)!.Value;
+        using var frame = _window.CaptureRenderedFrame()!;
+        using var pixels = frame.Lock();
+        var row = new byte[(int)donut.Bounds.Width * 4];
+        for (var y = (int)at.Y; y < (int)(at.Y + donut.Bounds.Height); y++)
+        {
+            Marshal.Copy(pixels.Address + y * pixels.RowBytes + (int)at.X * 4, row, 0, row.Length);
+            var (first, third) = pixels.Format == PixelFormat.Rgba8888 ? (colour.R, colour.B) : (colour.B, colour.R);
+            for (var x = 0; x < row.Length; x += 4)
+                if (row[x] == first && row[x + 1] == colour.G && row[x + 2] == third) return true;
+        }
+        return false;
+    }
+
     [AvaloniaFact]
     public async Task ScopeSwitchShowsTheOwnedCardsOrTheCataloguesPeriodsAndPublishersAndHidesWithNoCards()
     {
@@ -118,6 +140,8 @@ public sealed class DashboardTests : IDisposable
         Assert.True(cards.IsEffectivelyVisible && records.Classes.Contains("accent") && !cards.Classes.Contains("accent"));
         var catalogue = QuickStats();
         Assert.Equal(["12", "fiches", "Âge d'or (1900-1920)", "7"], catalogue.Skip(4).Take(4));
+        var precursor = Color.Parse("#2C7FDC");
+        Assert.True(RingShows(precursor));
 
         // The three cards: all of the golden age, one each of three publishers.
         cards.Command!.Execute(cards.CommandParameter);
@@ -125,10 +149,12 @@ public sealed class DashboardTests : IDisposable
         var owned = QuickStats();
         Assert.Equal(["En bref", "fiches", "cartes", "Par époque", "3", "cartes", "Âge d'or (1900-1920)", "3", "Éditeurs les plus présents"], owned.Take(9));
         Assert.Equal(["1", "1", "1", "A. Duvergier, éditeur", "Kerbiriou frères", "Maison Roustan & Fils"], owned.Skip(9).Order());
+        Assert.False(RingShows(precursor));
 
         records.Command!.Execute(records.CommandParameter);
         await Until(() => records.Classes.Contains("accent"));
         Assert.Equal(catalogue, QuickStats());
+        Assert.True(RingShows(precursor));
 
         // With no card left, the home page offers no switch and shows the catalogue.
         var collection = _sp!.GetRequiredService<ICollectionService>();

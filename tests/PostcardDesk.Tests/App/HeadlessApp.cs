@@ -5,9 +5,9 @@ using Avalonia.Headless;
 
 namespace PostcardDesk.Tests.App;
 
-/// <summary>The program's own App (its resources and view lookup) on Avalonia's headless platform.</summary>
+/// <summary>The program's own App (its resources and view lookup) on Avalonia's headless platform, drawn with Skia so that frames can be captured.</summary>
 public static class HeadlessApp
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<PostcardDesk.App.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<PostcardDesk.App.App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 }
