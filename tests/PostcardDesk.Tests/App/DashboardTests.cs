@@ -117,11 +117,11 @@ public sealed class DashboardTests : IDisposable
         var at = donut.TranslatePoint(default, _window)!.Value;
         using var frame = _window.CaptureRenderedFrame()!;
         using var pixels = frame.Lock();
+        var (first, third) = pixels.Format == PixelFormat.Rgba8888 ? (colour.R, colour.B) : (colour.B, colour.R);
         var row = new byte[(int)donut.Bounds.Width * 4];
         for (var y = (int)at.Y; y < (int)(at.Y + donut.Bounds.Height); y++)
         {
             Marshal.Copy(pixels.Address + y * pixels.RowBytes + (int)at.X * 4, row, 0, row.Length);
-            var (first, third) = pixels.Format == PixelFormat.Rgba8888 ? (colour.R, colour.B) : (colour.B, colour.R);
             for (var x = 0; x < row.Length; x += 4)
                 if (row[x] == first && row[x + 1] == colour.G && row[x + 2] == third) return true;
         }
