@@ -107,9 +107,9 @@ public class BackupService : IBackupService
             var dbSource = Path.Combine(tempDir, "database");
             if (Directory.Exists(dbSource))
             {
-                // The main database is deleted too, along with its WAL/SHM files, while only files
-                // from the archive's database folder are copied back.
-                foreach (var target in new[] { _paths.UserDatabase, _paths.Database })
+                // Only the user database and its WAL/SHM files are replaced, since the archive holds
+                // no other database.
+                foreach (var target in new[] { _paths.UserDatabase })
                 {
                     foreach (var suffix in new[] { "", "-wal", "-shm" })
                     {

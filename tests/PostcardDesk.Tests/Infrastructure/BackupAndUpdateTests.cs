@@ -38,6 +38,7 @@ public class BackupAndUpdateTests
         File.WriteAllText(photo, "first");
         File.WriteAllText(Path.Combine(paths.DocumentsDir, "note.txt"), "note");
         File.WriteAllText(paths.CatalogDatabase, "catalogue");
+        File.WriteAllText(paths.Database, "legacy");
         var backups = new BackupService(paths);
         Assert.Null(backups.LastBackupAt());
 
@@ -64,6 +65,7 @@ public class BackupAndUpdateTests
         Assert.Equal("first", File.ReadAllText(photo));
         Assert.True(File.Exists(Path.Combine(paths.CollectionImagesDir, "b.jpg")));
         Assert.Equal("catalogue", File.ReadAllText(paths.CatalogDatabase));
+        Assert.Equal("legacy", File.ReadAllText(paths.Database));     // no other database is touched
     }
 
     private sealed class Store(string? token) : ILicenseStore
