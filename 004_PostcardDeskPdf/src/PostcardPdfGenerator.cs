@@ -243,8 +243,8 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
     {
         var ordered = postcards.OrderBy(c => c.PostcardType?.Title ?? "~", StringComparer.CurrentCulture)
             .ThenBy(c => c.InventoryNumber ?? "", StringComparer.CurrentCulture).ToList();
-        var totalPurchase = postcards.Sum(c => c.PurchasePrice ?? 0m);
-        var totalEstimated = postcards.Sum(c => c.EstimatedValue ?? 0m);
+        var totalPurchase = Totals(postcards, c => c.PurchasePrice, c => c.PurchaseCurrency);
+        var totalEstimated = Totals(postcards, c => c.EstimatedValue, c => c.EstimatedCurrency);
 
         Document.Create(doc =>
         {
@@ -267,8 +267,8 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
                     col.Item().Row(row =>
                     {
                         Metric(row, T("PdfCardsInCollection"), postcards.Count.ToString("N0", Fr));
-                        Metric(row, T("PdfAcquisitionCost"), Money(totalPurchase));
-                        Metric(row, T("StatsEstimated"), Money(totalEstimated));
+                        Metric(row, T("PdfAcquisitionCost"), totalPurchase);
+                        Metric(row, T("StatsEstimated"), totalEstimated);
                         Metric(row, T("PdfPosted"), postcards.Count(c => c.IsUsed).ToString("N0", Fr));
                     });
 
@@ -309,7 +309,7 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
                             BodyCell(table, bg, t?.Place?.Name);
                             BodyCell(table, bg, t?.DateDisplay);
                             BodyCell(table, bg, GradeLabel(p.OverallGrade));
-                            BodyCell(table, bg, p.EstimatedValue is { } v ? Money(v) : null);
+                            BodyCell(table, bg, p.EstimatedValue is { } v ? Money(v, p.EstimatedCurrency) : null);
                         }
                     });
                     col.Item().PaddingTop(2).Text(T("PdfEstimatedNote")).FontSize(8).Italic().FontColor(Muted);
@@ -331,7 +331,17 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
         return Task.CompletedTask;
     }
 
-    private static string Money(decimal v) => $"{v.ToString("N0", Fr)} €";
+    /// <summary>An amount in its currency; no currency, as with "EUR", shows the euro sign.</summary>
+    private static string Money(decimal v, string? currency = null) =>
+        $"{v.ToString("N0", Fr)} {(currency is null or "EUR" ? "€" : currency)}";
+
+    /// <summary>One sum per currency, never added across currencies: "12 € + 5 USD"; "0 €" when no card has an amount.</summary>
+    private static string Totals(IEnumerable<CollectionPostcard> cards, Func<CollectionPostcard, decimal?> amount, Func<CollectionPostcard, string?> currency)
+    {
+        var sums = cards.Where(c => amount(c) is not null).GroupBy(c => currency(c) ?? "EUR")
+            .Select(g => Money(g.Sum(c => amount(c)!.Value), g.Key)).ToList();
+        return sums.Count == 0 ? Money(0) : string.Join(" + ", sums);
+    }
 
     /// <summary>Small, self-contained KPI box (label + value) for the report header band.</summary>
     private static void Metric(RowDescriptor row, string label, string value)

@@ -109,7 +109,7 @@ public sealed class PdfTests : IDisposable
         var cards = Enumerable.Range(1, 100).Select(i => new CollectionPostcard
         {
             PostcardType = Type($"Vue {i:D3}"), InventoryNumber = $"CP-{i:D4}", IsUsed = i % 2 == 0,
-            EstimatedValue = 5, OverallGrade = PostcardGrade.Good,
+            EstimatedValue = 5, EstimatedCurrency = i == 1 ? "CHF" : null, OverallGrade = PostcardGrade.Good,
         }).Reverse().ToList();
 
         await generator.GenerateCollectionReportAsync(cards, Target);
@@ -119,7 +119,8 @@ public sealed class PdfTests : IDisposable
         Assert.True(pages.Count >= 3);
         var first = Lines(pages[0]);
         Assert.Contains("Cartes en collectionCoût d'acquisitionValeur estiméeCirculées", first);
-        Assert.Contains("100" + "0 €" + "500 €" + "50", first);           // the four boxes' values
+        Assert.Contains("100" + "0 €" + "495 € + 5" + "50", first);       // the four boxes' values: a sum per currency,
+        Assert.Contains("CHF", first);                                    // the second wrapping in its box
         for (var i = 0; i < pages.Count; i++)
         {
             var lines = Lines(pages[i]);
@@ -132,7 +133,7 @@ public sealed class PdfTests : IDisposable
         }
         var rows = pages.SelectMany(Lines).Where(l => l.StartsWith("CP-")).ToList();
         Assert.Equal(100, rows.Count);
-        Assert.Equal("CP-0001Vue 001NeurdeinParisvers 1905Bon5 €", rows[0]);
+        Assert.Equal("CP-0001Vue 001NeurdeinParisvers 1905Bon5 CHF", rows[0]);
         Assert.Contains(Lines(pages[^1]), l => l.StartsWith(Localizer.Current["PdfEstimatedNote"][..12]));
     }
 
