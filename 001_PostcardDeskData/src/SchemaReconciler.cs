@@ -197,9 +197,10 @@ public static class SchemaReconciler
         }
 
         var target = "\"" + Escape(table) + "\"";
-        // Any statement containing INDEX, including CREATE UNIQUE INDEX, is treated as an index
-        // statement.
-        var isIndexStatement = statement.IndexOf("INDEX", StringComparison.OrdinalIgnoreCase) >= 0;
+        // CREATE INDEX and CREATE UNIQUE INDEX are index statements; INDEX elsewhere, as in a column
+        // name, is not.
+        var isIndexStatement = statement.StartsWith("CREATE INDEX", StringComparison.OrdinalIgnoreCase)
+                               || statement.StartsWith("CREATE UNIQUE INDEX", StringComparison.OrdinalIgnoreCase);
         if (!isIndex)
         {
             if (isIndexStatement)
