@@ -70,6 +70,7 @@ public class PostcardSearchService : ISearchService
         {
             return await _db.PostcardTypes.AsNoTracking().Include(t => t.Images)
                 .Where(t => t.Title.Contains(query))
+                .Skip(offset)
                 .Take(limit)
                 .ToListAsync(ct);
         }
