@@ -189,14 +189,23 @@ public partial class CatalogueViewModel : ViewModelBase
 
     private async Task InitAsync()
     {
-        var options = await _catalogue.GetFilterOptionsAsync();
-        Filters.Load(options);
-        _optionsLoaded = true;
-        ApplyPreset();
+        // The start-up reads hold the DB gate too, so a reload asked for meanwhile waits for them.
+        await _dbGate.WaitAsync();
+        try
+        {
+            var options = await _catalogue.GetFilterOptionsAsync();
+            Filters.Load(options);
+            _optionsLoaded = true;
+            ApplyPreset();
 
-        // Overlays are loaded before the first reload so the first tiles already show owned scans
-        // and wishlist flags.
-        await LoadCollectionOverlaysAsync();
+            // Overlays are loaded before the first reload so the first tiles already show owned scans
+            // and wishlist flags.
+            await LoadCollectionOverlaysAsync();
+        }
+        finally
+        {
+            _dbGate.Release();
+        }
         await ReloadAsync();
     }
 
@@ -519,8 +528,18 @@ public partial class CatalogueViewModel : ViewModelBase
         // Le flag est enregistré, puis la tuile est mise à jour en mémoire.
         var value = !item.IsWanted;
         // Persisted first: if saving throws, the tile keeps its old state.
-        await _wishlist.SetWantedAsync(item.Id, value);
+        await _dbGate.WaitAsync();
+        try
+        {
+            await _wishlist.SetWantedAsync(item.Id, value);
+        }
+        finally
+        {
+            _dbGate.Release();
+        }
         item.IsWanted = value;
+        // The set that later reloads build their tiles from follows the flag.
+        if (value) _wantedIds.Add(item.Id); else _wantedIds.Remove(item.Id);
     }
 
     /// <summary>Suppression du type du catalogue, après confirmation.</summary>
@@ -532,7 +551,15 @@ public partial class CatalogueViewModel : ViewModelBase
             return;
         }
 
-        await _catalogue.DeleteTypeAsync(item.Id);
+        await _dbGate.WaitAsync();
+        try
+        {
+            await _catalogue.DeleteTypeAsync(item.Id);
+        }
+        finally
+        {
+            _dbGate.Release();
+        }
         // The list is updated in place rather than reloaded, so the page can hold one item fewer
         // than the page size until the next reload.
         Items.Remove(item);

@@ -345,7 +345,9 @@ public partial class CollectionPostcardEditViewModel : ViewModelBase
             PurchaseDate = PurchaseDate is { } d ? DateOnly.FromDateTime(d.Date) : null,
             EstimatedValue = ParseDecimal(EstimatedValueText),
             EstimatedCurrency = NullIfEmpty(PurchaseCurrency),
-            EstimatedAt = ParseDecimal(EstimatedValueText) is null ? null : DateOnly.FromDateTime(DateTime.Today),
+            // An unchanged estimate keeps the date it was made; a new one is dated today.
+            EstimatedAt = ParseDecimal(EstimatedValueText) is not { } estimate ? null
+                : (estimate == _stored?.EstimatedValue ? _stored.EstimatedAt : null) ?? DateOnly.FromDateTime(DateTime.Today),
             Seller = NullIfEmpty(Seller),
             Notes = NullIfEmpty(Notes),
             IsFavorite = IsFavorite,

@@ -92,11 +92,12 @@ public partial class CollectionViewModel : ViewModelBase
         _sp = sp;
         _navigation = navigation;
 
+        var notifications = sp.GetRequiredService<NotificationService>();
         // Filter changes reload at once, without the debounce used for typing.
-        Filters.FilterChanged += () => ReloadAsync();
+        Filters.FilterChanged += () => Observe(ReloadAsync(), notifications);
         // Started without awaiting. The list stays empty until the options and the first reload
-        // finish.
-        _ = InitAsync();
+        // finish; a failure is shown as a toast.
+        Observe(InitAsync(), notifications);
     }
 
     /// <summary>

@@ -29,6 +29,7 @@ public partial class DashboardViewModel : ViewModelBase
     private Guid? _featuredCardId;
     private bool _basedOnCatalogue;
     private int _featuredIndex;
+    private RecentAcquisition? _featuredItem; // the item last asked for: an older lookup that ends later is dropped
 
     [ObservableProperty] private string _collectionCount = "—";
     [ObservableProperty] private string _estimatedValue = "—";
@@ -82,8 +83,8 @@ public partial class DashboardViewModel : ViewModelBase
         _notifications = notifications;
         _sp = sp;
         // Loading starts without waiting; the properties keep their "—" placeholders until the
-        // statistics arrive, and a failure here is not observed by the caller.
-        LoadAsync();
+        // statistics arrive, and a failure is shown as a toast.
+        Observe(LoadAsync(), _notifications);
     }
 
     private static System.Globalization.CultureInfo UiCulture =>
@@ -397,6 +398,7 @@ public partial class DashboardViewModel : ViewModelBase
         // detail replaces it after the await. Fields the item lacks are reset so nothing remains
         // from the previous card.
         HasFeatured = true;
+        _featuredItem = item;
         _featuredId = null;
         // In catalogue mode the acquisition id refers to a catalogue record, not an owned card, so
         // it must not be kept as a card id; otherwise OpenFeatured, Modifier and Supprimer would
@@ -421,12 +423,12 @@ public partial class DashboardViewModel : ViewModelBase
             // The same id is read as a catalogue record in one mode and as an owned card in the
             // other, so the lookup must match _basedOnCatalogue.
             var detailed = await _dashboard.GetFeaturedAsync(item.CollectionPostcardId);
-            if (detailed is not null) PopulateFeatured(detailed);
+            if (detailed is not null && _featuredItem == item) PopulateFeatured(detailed);
         }
         else
         {
             var card = await _collection.GetByIdAsync(item.CollectionPostcardId);
-            if (card is not null) PopulateFeaturedFromCard(card);
+            if (card is not null && _featuredItem == item) PopulateFeaturedFromCard(card);
         }
     }
 
@@ -507,7 +509,13 @@ public partial class DashboardViewModel : ViewModelBase
     private async Task Backup()
     {
         SaveStatus = L.T("SettingsBackupInProgress");
-        var path = await _backup.CreateBackupAsync();
+        string path;
+        try { path = await _backup.CreateBackupAsync(); }
+        catch (Exception ex)
+        {
+            SaveStatus = L.F("SettingsBackupFailed", ex.Message);
+            return;
+        }
         // Only the file name is shown, to keep the status short.
         SaveStatus = L.F("DashBackupCreated", Path.GetFileName(path));
     }

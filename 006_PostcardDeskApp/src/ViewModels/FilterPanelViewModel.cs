@@ -503,12 +503,13 @@ public partial class FilterPanelViewModel : ObservableObject
 
     /// <summary>
     /// The current culture is tried first so that "12,50" parses under a German locale. The
-    /// invariant culture is the second try, so "12.50" also works. Text that is null, empty or
-    /// unparsable gives null, meaning no bound.
+    /// invariant culture is the second try, so "12.50" also works. Group separators are not
+    /// accepted, so a dot is never read as one. Text that is null, empty or unparsable gives null,
+    /// meaning no bound.
     /// </summary>
     private static decimal? ParseDecimal(string? s) =>
-        decimal.TryParse(s, NumberStyles.Any, CultureInfo.CurrentCulture, out var v)
-        || decimal.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out v) ? v : null;
+        decimal.TryParse(s, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out var v)
+        || decimal.TryParse(s, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v) ? v : null;
 
     /// <summary>
     /// This compares against the localized Yes/No labels at positions 1 and 2 of TriStateOptions.

@@ -125,7 +125,14 @@ public partial class ImportExportViewModel : ViewModelBase
     private async Task Backup()
     {
         Status = L.T("SettingsBackupInProgress");
-        var path = await _backup.CreateBackupAsync();
+        string path;
+        try { path = await _backup.CreateBackupAsync(); }
+        catch (Exception ex)
+        {
+            Status = L.F("SettingsBackupFailed", ex.Message);
+            _notifications.Notify(Status);
+            return;
+        }
         Status = L.F("DashBackupCreated", path);
         _notifications.Notify("✓ " + L.T("SettingsBackupSaved") + " : " + Path.GetFileName(path));
     }

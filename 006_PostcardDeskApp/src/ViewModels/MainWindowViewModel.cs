@@ -37,6 +37,7 @@ public partial class MainWindowViewModel : ViewModelBase, ITickerActions
 
     [ObservableProperty] private bool   _isToastVisible;
     [ObservableProperty] private string _toastMessage = "";
+    private IDisposable? _toastTimer;
 
     [ObservableProperty] private string _saveStatus = "";
     [ObservableProperty] private NavItem? _selectedNav;
@@ -239,17 +240,24 @@ public partial class MainWindowViewModel : ViewModelBase, ITickerActions
     {
         ToastMessage   = message;
         IsToastVisible = true;
-        // Each call starts its own timer, so an earlier toast's timer can hide a later message
-        // before its full 3.5 seconds.
-        DispatcherTimer.RunOnce(() => IsToastVisible = false, TimeSpan.FromSeconds(3.5));
+        // A new message stops the earlier toast's timer, so each message shows its full 3.5 seconds.
+        _toastTimer?.Dispose();
+        _toastTimer = DispatcherTimer.RunOnce(() => IsToastVisible = false, TimeSpan.FromSeconds(3.5));
     }
 
     [RelayCommand]
     private async Task SaveNow()
     {
         SaveStatus = L.T("SettingsBackupInProgress");
-        // If the backup throws, the status stays on the in-progress text and no toast is shown.
-        var path = await _backup.CreateBackupAsync();
+        string path;
+        try { path = await _backup.CreateBackupAsync(); }
+        catch (Exception ex)
+        {
+            // A failed backup says so, in the status and a toast, rather than staying in progress.
+            SaveStatus = L.F("SettingsBackupFailed", ex.Message);
+            ShowToast(SaveStatus);
+            return;
+        }
         SaveStatus = L.T("SettingsLastBackup") + " " + Path.GetFileName(path);
         ShowToast("✓ " + L.T("SettingsBackupSaved") + " : " + Path.GetFileName(path));
         _ = RefreshTickerAsync(); // la sauvegarde est un signe vital qui compte pour le temps en sécurité

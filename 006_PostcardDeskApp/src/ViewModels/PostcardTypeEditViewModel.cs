@@ -123,9 +123,9 @@ public partial class PostcardTypeEditViewModel : ViewModelBase
         _navigation = navigation;
         _notifications = notifications;
         _sp = sp;
-        // The load is fire-and-forget, so fields keep their defaults until it finishes. An
-        // exception here is not observed by the constructor.
-        _ = LoadAsync();
+        // The load is fire-and-forget, so fields keep their defaults until it finishes; a failure
+        // is shown as a toast.
+        Observe(LoadAsync(), _notifications);
     }
 
     /// <summary>
@@ -147,8 +147,7 @@ public partial class PostcardTypeEditViewModel : ViewModelBase
         var type = await _catalogue.GetByIdAsync(_id);
         if (type is null)
         {
-            // If no record is found, _loaded stays null and Save builds a new PostcardType
-            // carrying this id.
+            // If no record is found, _loaded stays null and Save does nothing.
             return;
         }
 
@@ -185,9 +184,10 @@ public partial class PostcardTypeEditViewModel : ViewModelBase
     [RelayCommand]
     private async Task Save()
     {
-        // Id is set again after the fallback so that an existing record is always saved under the
-        // id this screen was opened with.
-        var type = _loaded ?? new PostcardType { Id = _id };
+        // Nothing is saved before the record has loaded, or when it could not be: the blank form
+        // would overwrite it. Id is set again so that the record is always saved under the id
+        // this screen was opened with.
+        if (_loaded is not { } type) return;
         type.Id = _id;
         type.Title = Title.Trim();
         type.PrintedCaption = NullIfEmpty(PrintedCaption);

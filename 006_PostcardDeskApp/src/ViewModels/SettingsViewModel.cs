@@ -201,7 +201,14 @@ public partial class SettingsViewModel : ViewModelBase
     private async Task Backup()
     {
         BackupStatus = L.T("SettingsBackupInProgress");
-        var path = await _backup.CreateBackupAsync();
+        string path;
+        try { path = await _backup.CreateBackupAsync(); }
+        catch (Exception ex)
+        {
+            BackupStatus = L.F("SettingsBackupFailed", ex.Message);
+            _notifications.Notify(BackupStatus);
+            return;
+        }
         // Shows only the file name of the returned path, not the full directory.
         BackupStatus = L.T("SettingsLastBackup") + " " + Path.GetFileName(path);
         _notifications.Notify("✓ " + L.T("SettingsBackupSaved"));

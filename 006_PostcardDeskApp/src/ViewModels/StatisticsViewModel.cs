@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using Microsoft.Extensions.DependencyInjection;
 using PostcardDesk.App.Services;
 using PostcardDesk.Core;
 using PostcardDesk.Core.Catalogue;
@@ -35,9 +36,9 @@ public partial class StatisticsViewModel : ViewModelBase
         _navigation = navigation;
         _sp = sp;
         // Fire-and-forget: the constructor returns before any data arrives, so the headline
-        // strings start at their "0" defaults and update as the awaited calls finish. An exception
-        // thrown inside LoadAsync is not observed here.
-        LoadAsync();
+        // strings start at their "0" defaults and update as the awaited calls finish. A failure
+        // is shown as a toast.
+        Observe(LoadAsync(), sp.GetRequiredService<NotificationService>());
     }
 
     private static System.Globalization.CultureInfo UiCulture =>

@@ -203,11 +203,16 @@ public sealed class CatalogueTests : IDisposable
         Click(Find<Button>().Single(b => b.Command == vm.CloseZoomCommand));
         Assert.False(vm.ZoomVisible);
 
-        var heart = Find<Button>(Tile(item)).Single();
-        Click(heart);
+        Click(Find<Button>(Tile(item)).Single());
         await Until(() => item.IsWanted);
         Assert.Equal([Fecamp], await wishlist.GetWantedIdsAsync());
-        Click(heart);
+
+        // The tiles that a search builds afresh keep the flag.
+        Type(Find<TextBox>().First(), "marine");
+        await Until(() => vm.Items.Count == 5);
+        item = vm.Items.Single(i => i.Id == Fecamp);
+        Assert.True(item.IsWanted);
+        Click(Find<Button>(Tile(item)).Single());
         await Until(() => !item.IsWanted);
         Assert.Empty(await wishlist.GetWantedIdsAsync());
     }

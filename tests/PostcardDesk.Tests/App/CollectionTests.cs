@@ -1,3 +1,4 @@
+using System.Globalization;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -107,8 +108,8 @@ public class CollectionTests
     public async Task CollectionPageListsTheCardsAndAQueryNarrowsThem()
     {
         using var desk = await Desk.Open();
-        await desk.Card("INV-1", Fecamp);
-        await desk.Card("INV-2", Etretat);
+        await desk.Card("INV-1", Fecamp, fill: c => c.PurchasePrice = 12m);
+        await desk.Card("INV-2", Etretat, fill: c => c.PurchasePrice = 20m);
 
         var page = desk.Get<CollectionViewModel>();
         var window = Show(page);
@@ -123,6 +124,16 @@ public class CollectionTests
         await Until(() => page.Items.Count == 1);
         Assert.Equal("Fécamp — Les quais et le bassin", page.Items[0].Title);
         Assert.Equal(L.F("CollMatching", 1), page.Summary);
+
+        // A price bound typed with a decimal point, where the point groups thousands.
+        page.Query = "";
+        await Until(() => page.Items.Count == 2);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try { page.Filters.PriceMaxText = "12.50"; }
+        finally { CultureInfo.CurrentCulture = culture; }
+        await Until(() => page.Items.Count == 1);
+        Assert.Equal("Fécamp — Les quais et le bassin", page.Items[0].Title);
         window.Close();
     }
 
@@ -254,7 +265,7 @@ public class CollectionTests
         var storage = desk.Get<IStorageService>();
         var tray = await storage.CreateAsync("Plateau A", StorageLocationType.Box, 10, null);
         await storage.AssignAsync(await desk.Card("INV-1", Etretat), tray);
-        var id = await desk.Card("INV-2", Fecamp);
+        var id = await desk.Card("INV-2", Fecamp, fill: c => (c.EstimatedValue, c.EstimatedAt) = (30m, new DateOnly(2020, 3, 1)));
         await storage.AssignAsync(id, tray);
 
         var form = CollectionPostcardEditViewModel.Create(desk.Sp, id);
@@ -266,6 +277,7 @@ public class CollectionTests
         var card = await desk.Get<ICollectionService>().GetByIdAsync(id);
         Assert.Equal("Rangée au plateau A", card.Notes);
         Assert.Equal((tray, 1), (card.StorageLocationId!.Value, card.StoragePosition!.Value));
+        Assert.Equal((30m, new DateOnly(2020, 3, 1)), (card.EstimatedValue!.Value, card.EstimatedAt!.Value));   // the estimate keeps its date
         Assert.Equal(["INV-1", "INV-2"], (await storage.GetLocationPostcardsAsync(tray)).Select(c => c.InventoryNumber));
         window.Close();
     }

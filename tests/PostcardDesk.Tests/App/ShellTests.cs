@@ -157,12 +157,23 @@ public sealed class ShellTests : IDisposable
     }
 
     [AvaloniaFact]
-    public async Task SaveNowWritesABackup()
+    public async Task SaveNowWritesABackup_OrSaysWhyItCouldNot()
     {
         var sp = await Started();
         var main = Main();
+        var backups = sp.GetRequiredService<AppPaths>().BackupsDir;
+
+        // A backup that cannot be written says so, in the status and a toast.
+        Directory.CreateDirectory(backups);
+        Directory.Delete(backups);
+        File.WriteAllText(backups, "not a folder");
         await main.SaveNowCommand.ExecuteAsync(null);
-        var backup = Assert.Single(Directory.GetFiles(sp.GetRequiredService<AppPaths>().BackupsDir, "*.zip"));
+        Assert.StartsWith(L.F("SettingsBackupFailed", ""), main.SaveStatus);
+        Assert.Equal(main.SaveStatus, main.ToastMessage);
+        File.Delete(backups);
+
+        await main.SaveNowCommand.ExecuteAsync(null);
+        var backup = Assert.Single(Directory.GetFiles(backups, "*.zip"));
         Assert.EndsWith(Path.GetFileName(backup), main.SaveStatus);
         Assert.True(main.IsToastVisible);
     }
