@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 namespace PostcardDesk.Tests.Localization;
 
 /// <summary>
-/// Reads the program's sources as they stand (every .cs and .axaml under the numbered folders' src/
+/// Reads the program's sources as they stand (every .cs and .axaml under the PostcardDesk.* folders
 /// and DeskSuite/) for the string keys they use, and checks them against Strings/fr.json, en.json
 /// and it.json. Keys built at run time ("Format." + ...) are outside the check.
 /// </summary>
@@ -94,8 +94,8 @@ public class StringTableTests
     {
         var root = Root();
         var folders = Directory.GetDirectories(root)
-            .Where(d => Regex.IsMatch(Path.GetFileName(d), @"^\d{3}_"))
-            .Select(d => Path.Combine(d, "src"))
+            .Where(d => Regex.IsMatch(Path.GetFileName(d), @"^PostcardDesk\."))
+            .Concat(Directory.GetDirectories(root, "0??_*").Select(d => Path.Combine(d, "src")))
             .Append(Path.Combine(root, "DeskSuite"))
             .Where(Directory.Exists);
         foreach (var file in folders.SelectMany(f => Directory.EnumerateFiles(f, "*", SearchOption.AllDirectories)))
