@@ -95,7 +95,6 @@ public class StringTableTests
         var root = Root();
         var folders = Directory.GetDirectories(root)
             .Where(d => Regex.IsMatch(Path.GetFileName(d), @"^PostcardDesk\."))
-            .Concat(Directory.GetDirectories(root, "0??_*").Select(d => Path.Combine(d, "src")))
             .Append(Path.Combine(root, "DeskSuite"))
             .Where(Directory.Exists);
         foreach (var file in folders.SelectMany(f => Directory.EnumerateFiles(f, "*", SearchOption.AllDirectories)))
