@@ -164,7 +164,7 @@ public static class SchemaReconciler
         {
             // The full create script is regenerated, then filtered down to statements for this one
             // table, so existing tables are never recreated.
-            var statements = SplitSqlStatements(Microsoft.EntityFrameworkCore.RelationalDatabaseFacadeExtensions.GenerateCreateScript(context.Database));
+            var statements = SplitSqlStatements(context.Database.GenerateCreateScript());
             foreach (var statement in statements)
             {
                 var trimmed = statement.TrimStart();
