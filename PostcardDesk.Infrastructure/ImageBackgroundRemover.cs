@@ -105,10 +105,10 @@ public class ImageBackgroundRemover : IImageBackgroundRemover
             }
 
             // Recopie en RGBA non prémultiplié sur fond transparent.
-            using (var canvas2 = new SKCanvas(bmp))
+            using (var canvas = new SKCanvas(bmp))
             {
-                canvas2.Clear(SKColors.Transparent);
-                canvas2.DrawBitmap(decoded, 0, 0);
+                canvas.Clear(SKColors.Transparent);
+                canvas.DrawBitmap(decoded, 0, 0);
             }
 
             // Couleur de fond : moyenne des pixels du périmètre.
