@@ -45,8 +45,7 @@ public class ImageStorage : IImageStorage
         var quarters = (rotationQuarterTurns % 4 + 4) % 4;
         if (quarters != 0)
         {
-            var origExt = ext;
-            originalPath = Path.Combine(_paths.CollectionImagesDir, id + ".orig" + origExt);
+            originalPath = Path.Combine(_paths.CollectionImagesDir, id + ".orig" + ext);
             File.Copy(targetPath, originalPath, overwrite: true);
 
             // If rotation fails, the unrotated copy is kept and the backup original is dropped, so
