@@ -18,7 +18,7 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
     }
 
     /// <summary>Language used for dates and amounts in the documents.</summary>
-    private static CultureInfo Fr => Localizer.Current.Culture;
+    private static CultureInfo Culture => Localizer.Current.Culture;
 
     /// <summary>Translated string of the user's language.</summary>
     private static string T(string key) => Localizer.Current[key];
@@ -125,8 +125,8 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
                         Info(c, T("FieldUsed"), postcard.IsUsed ? T("CommonYes") : T("CommonNo"));
                         Info(c, T("FieldPostmark"), postcard.PostmarkText ?? postcard.PostmarkDateText);
                         Info(c, T("FieldCondition"), GradeLabel(postcard.OverallGrade));
-                        Info(c, T("FieldPricePaid"), postcard.PurchasePrice is { } p ? $"{p.ToString(Fr)} {postcard.PurchaseCurrency}" : null);
-                        Info(c, T("EditEstimatedValue"), postcard.EstimatedValue is { } v ? $"{v.ToString(Fr)} {postcard.EstimatedCurrency}" : null);
+                        Info(c, T("FieldPricePaid"), postcard.PurchasePrice is { } p ? $"{p.ToString(Culture)} {postcard.PurchaseCurrency}" : null);
+                        Info(c, T("EditEstimatedValue"), postcard.EstimatedValue is { } v ? $"{v.ToString(Culture)} {postcard.EstimatedCurrency}" : null);
                     });
 
                     if (!string.IsNullOrWhiteSpace(postcard.MessageTranscription))
@@ -266,10 +266,10 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
                     col.Spacing(14);
                     col.Item().Row(row =>
                     {
-                        Metric(row, T("PdfCardsInCollection"), postcards.Count.ToString("N0", Fr));
+                        Metric(row, T("PdfCardsInCollection"), postcards.Count.ToString("N0", Culture));
                         Metric(row, T("PdfAcquisitionCost"), totalPurchase);
                         Metric(row, T("StatsEstimated"), totalEstimated);
-                        Metric(row, T("PdfPosted"), postcards.Count(c => c.IsUsed).ToString("N0", Fr));
+                        Metric(row, T("PdfPosted"), postcards.Count(c => c.IsUsed).ToString("N0", Culture));
                     });
 
                     col.Item().PaddingTop(4).Text(T("PdfInventory")).FontSize(13).Bold().FontColor(Accent);
@@ -333,7 +333,7 @@ public class PostcardPdfGenerator : IPostcardPdfGenerator
 
     /// <summary>An amount in its currency; no currency, as with "EUR", shows the euro sign.</summary>
     private static string Money(decimal v, string? currency = null) =>
-        $"{v.ToString("N0", Fr)} {(currency is null or "EUR" ? "€" : currency)}";
+        $"{v.ToString("N0", Culture)} {(currency is null or "EUR" ? "€" : currency)}";
 
     /// <summary>One sum per currency, never added across currencies: "12 € + 5 USD"; "0 €" when no card has an amount.</summary>
     private static string Totals(IEnumerable<CollectionPostcard> cards, Func<CollectionPostcard, decimal?> amount, Func<CollectionPostcard, string?> currency)
