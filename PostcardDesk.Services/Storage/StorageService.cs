@@ -9,9 +9,9 @@ using PostcardDesk.Services.Catalogue;
 namespace PostcardDesk.Services.Storage;
 
 /// <summary>
-/// Исполнитель правил хранения (безопасная логика среза P7). Ацикличность вложенности
+/// Исполнитель правил хранения. Ацикличность вложенности
 /// обеспечивается здесь; категории (<see cref="StorageLocationType"/>) —
-/// только описательная метка, структура не привязана к её значению (§12.2).
+/// только описательная метка, структура не привязана к её значению.
 /// </summary>
 public class StorageService : IStorageService
 {
@@ -24,7 +24,7 @@ public class StorageService : IStorageService
         _resolver = resolver;
     }
 
-    /// <summary>Все точки хранения (плоский список; иерархия/пустые — в сервисе среза).</summary>
+    /// <summary>Все точки хранения (плоский список; иерархия/пустые — в вызывающем коде).</summary>
     public async Task<IReadOnlyList<StorageLocation>> GetAllAsync(CancellationToken ct = default) =>
         await _db.StorageLocations.AsNoTracking()
                  .Include(s => s.Postcards)
@@ -69,7 +69,7 @@ public class StorageService : IStorageService
 
     /// <summary>
     /// Перенос точки. Запрет цикла —
-    /// отказ <see cref="InvalidOperationException"/> (§12.2).
+    /// отказ <see cref="InvalidOperationException"/>.
     /// </summary>
     public async Task MoveLocationAsync(Guid id, Guid? newParentId, CancellationToken ct = default)
     {
@@ -111,7 +111,7 @@ public class StorageService : IStorageService
     }
 
     /// <summary>
-    /// Удаление точки мягко: открытка никогда не исчезает молча (§12.9) — без координат и в
+    /// Удаление точки мягко: открытка никогда не исчезает молча — без координат и в
     /// «без точки»; подточки поднимаются к предку (<c>SetNull</c> в модели на жёсткое удаление).
     /// </summary>
     public async Task DeleteAsync(Guid id, CancellationToken ct = default)
@@ -142,7 +142,7 @@ public class StorageService : IStorageService
         await _db.SaveChangesAsync(ct);
     }
 
-    /// <summary>Открытки точки в порядке размещения (просмотр листания §12.3) с типом вида.</summary>
+    /// <summary>Открытки точки в порядке размещения (просмотр листания) с типом вида.</summary>
     public async Task<IReadOnlyList<CollectionPostcard>> GetLocationPostcardsAsync(
         Guid locationId, CancellationToken ct = default)
     {
@@ -157,7 +157,7 @@ public class StorageService : IStorageService
         return items;
     }
 
-    /// <summary>Открытки «без точки хранения» (отдельный блок раздела §12.1).</summary>
+    /// <summary>Открытки «без точки хранения» (отдельный блок раздела).</summary>
     public async Task<IReadOnlyList<CollectionPostcard>> GetUnassignedAsync(CancellationToken ct = default)
     {
         var items = await _db.CollectionPostcards.AsNoTracking()
@@ -169,7 +169,7 @@ public class StorageService : IStorageService
         return items;
     }
 
-    /// <summary>Даже заполнения (#12): фактическое/ёмкость по открыткам этой точки.</summary>
+    /// <summary>Даже заполнения: фактическое/ёмкость по открыткам этой точки.</summary>
     public async Task<StorageCapacity> GetCapacityAsync(Guid locationId, CancellationToken ct = default)
     {
         var count = await _db.CollectionPostcards
@@ -183,7 +183,7 @@ public class StorageService : IStorageService
 
     /// <summary>
     /// Учёт открытки в точке: конец потока (по умолчанию) или заданная позиция; координаты
-    /// альбома задаются отдельно через него же. «Без точки» — остаётся в каталоге (§12.9).
+    /// альбома задаются отдельно через него же. «Без точки» — остаётся в каталоге.
     /// </summary>
     public async Task AssignAsync(Guid postcardId, Guid locationId, int? pageNumber = null,
         int? slotNumber = null, int? sortOrder = null, CancellationToken ct = default)
@@ -203,7 +203,7 @@ public class StorageService : IStorageService
         await _db.SaveChangesAsync(ct);
     }
 
-    /// <summary>Снятие с точки: становится «без точки хранения», не удаляется (§12.9).</summary>
+    /// <summary>Снятие с точки: становится «без точки хранения», не удаляется.</summary>
     public async Task UnassignAsync(Guid postcardId, CancellationToken ct = default)
     {
         var item = await _db.CollectionPostcards.FirstOrDefaultAsync(c => c.Id == postcardId, ct);
@@ -217,7 +217,7 @@ public class StorageService : IStorageService
     }
 
     /// <summary>
-    /// Порядок в точке (#2): порядковый номер = новый порядок. Существующие открытки — по
+    /// Порядок в точке: порядковый номер = новый порядок. Существующие открытки — по
     /// списку; не упомянутые в списке — в конец (по текущему порядку), позиции перевыставлены.
     /// </summary>
     public async Task ReorderAsync(Guid locationId, IReadOnlyList<Guid> orderedPostcardIds,
@@ -247,7 +247,7 @@ public class StorageService : IStorageService
         await _db.SaveChangesAsync(ct);
     }
 
-    /// <summary>Перенос между точками (#5/#6): перепривязка + позиция; внутри точки — перестановка.</summary>
+    /// <summary>Перенос между точками: перепривязка + позиция; внутри точки — перестановка.</summary>
     public async Task MovePostcardAsync(Guid postcardId, Guid targetLocationId,
         int? targetIndex = null, CancellationToken ct = default)
     {
