@@ -46,12 +46,12 @@ public class DashboardService : IDashboardService
         var placeCount = owned.Select(c => c.PostcardType?.PlaceId)
             .Where(p => p.HasValue).Select(p => p!.Value).Distinct().Count();
 
-        var acc = basedOnCatalogue
+        var countedTypes = basedOnCatalogue
             ? (IEnumerable<PostcardType>)all
             : owned.Select(c => c.PostcardType).Where(t => t != null).Select(t => t!);
         // In collection mode a card owned twice contributes its place twice here; the counts below
         // de-duplicate, so repeats don't inflate them.
-        var places = acc.Select(t => t.Place).Where(p => p != null)
+        var places = countedTypes.Select(t => t.Place).Where(p => p != null)
             .Select(p => p!).ToList();
         // Country codes are upper-cased before Distinct so "se" and "SE" count as one country;
         // blank codes are ignored.
@@ -100,10 +100,10 @@ public class DashboardService : IDashboardService
             {
                 // Showcase prefers the front thumbnail, then the front full image, then whatever
                 // image comes first.
-                var thumb = t.Images.FirstOrDefault(i => i.Face == PostcardFace.Front);
+                var front = t.Images.FirstOrDefault(i => i.Face == PostcardFace.Front);
                 return new RecentAcquisition(t.Id, t.Title, t.Publisher?.Name, t.Place?.Name,
                     t.DateDisplay, t.CreatedAt,
-                    thumb?.ThumbnailPath ?? thumb?.LocalPath ?? t.Images.FirstOrDefault()?.LocalPath);
+                    front?.ThumbnailPath ?? front?.LocalPath ?? t.Images.FirstOrDefault()?.LocalPath);
             }).ToList(),
             BasedOnCatalogue = basedOnCatalogue,
             Featured = BuildFeatured(all)

@@ -160,7 +160,7 @@ public class PostcardSearchService : ISearchService
             var words = Normalize(string.Join(' ', parts.Where(s => !string.IsNullOrWhiteSpace(s)))!)
                 .Split(' ', StringSplitOptions.RemoveEmptyEntries);
             // A query word matches when some label word starts with one of its search forms.
-            if (forms.All(forms => words.Any(w => forms.Any(f => w.StartsWith(f, StringComparison.Ordinal)))))
+            if (forms.All(wordForms => words.Any(w => wordForms.Any(f => w.StartsWith(f, StringComparison.Ordinal)))))
                 matched.Add(t.Id);
         }
         return matched;

@@ -133,10 +133,10 @@ public class StorageService : IStorageService
             p.SortOrderInLocation = 0;
         }
 
-        var grand = await _db.StorageLocations.Where(s => s.ParentId == id).ToListAsync(ct);
+        var children = await _db.StorageLocations.Where(s => s.ParentId == id).ToListAsync(ct);
         // Sub-places move up to the deleted place's parent, or become roots when it had none, so
         // no subtree is removed with it.
-        foreach (var g in grand) g.ParentId = loc.ParentId;
+        foreach (var child in children) child.ParentId = loc.ParentId;
 
         _db.StorageLocations.Remove(loc);
         await _db.SaveChangesAsync(ct);
