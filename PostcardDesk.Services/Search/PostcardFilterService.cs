@@ -109,7 +109,7 @@ public partial class PostcardFilterService : IPostcardFilterService
         if (filter.IsUsed is { } used) q = q.Where(c => c.IsUsed == used);
         if (filter.IsWritten is { } written) q = q.Where(c => c.IsWritten == written);
         if (filter.HasStamp is { } stamp) q = q.Where(c => c.HasStamp == stamp);
-        if (filter.Grade is { } grade) q = q.Where(c => (int)c.OverallGrade == (int)grade);
+        if (filter.Grade is { } grade) q = q.Where(c => c.OverallGrade == grade);
         // Cards without a purchase price are excluded by either price bound, never treated as
         // zero.
         if (filter.PriceMin is { } min) q = q.Where(c => c.PurchasePrice != null && c.PurchasePrice >= min);
