@@ -10,9 +10,9 @@ using PostcardDesk.Core.Storage;
 namespace PostcardDesk.App.ViewModels;
 
 /// <summary>
-/// Properties - 09._Uložníci. Strom řad → polic → zásuvek, vlastní
-/// pohledy umístěné ručně (kap. 9.3–9.4). Karta nemusí být v žádném
-/// uložníku (9.4.4) a do libovolné zásuvky stačí přetáhnout (9.4.5).
+/// Uložníci. Strom řad → polic → zásuvek, vlastní
+/// pohledy umístěné ručně. Karta nemusí být v žádném
+/// uložníku a do libovolné zásuvky stačí přetáhnout.
 /// </summary>
 public partial class TraysViewModel : ViewModelBase
 {
@@ -108,7 +108,7 @@ public partial class TraysViewModel : ViewModelBase
         Tree.Clear();
         ParentChoices.Clear();
 
-        // Výchozí volba je vždy kořen seznamu (bez rodiče - 9.3.2).
+        // Výchozí volba je vždy kořen seznamu (bez rodiče).
         ParentChoices.Add(LocationNode.Root);
 
         // Children are attached in the order storage returns the locations, and this order is also
@@ -238,7 +238,7 @@ public partial class TraysViewModel : ViewModelBase
             position++;
         }
 
-        // Prázdné podložky se ukáží přepnutím - 9.4.3.
+        // Prázdné podložky se ukáží přepnutím.
         if (ShowEmptySlots && value.Capacity is { } capacity)
             for (var i = position; i < capacity; i++)
                 Slots.Add(new TraySlot(i, null, null, null, "", null, null, isEmpty: true));
@@ -255,7 +255,7 @@ public partial class TraysViewModel : ViewModelBase
             Unassigned.Add(new PostcardChip(p.Id, Label(p), FrontImage(p)));
     }
 
-    /// <summary>Klik na zásuvku: prázdná = výběr, plná = ZOOM v grafickém okně 9.4.2.</summary>
+    /// <summary>Klik na zásuvku: prázdná = výběr, plná = ZOOM v grafickém okně.</summary>
     public void SlotClicked(TraySlot slot)
     {
         if (_selectedLocationId is not { } _)
@@ -263,7 +263,7 @@ public partial class TraysViewModel : ViewModelBase
 
         if (slot.IsEmpty)
         {
-            // Výběr konkrétní karty odloženého kusu - ne druhé umístění (9.4.1).
+            // Výběr konkrétní karty odloženého kusu - ne druhé umístění.
             _pendingSlotIndex = slot.Position;
             // The picker opens only when there are unplaced cards. The clicked position is
             // remembered in the pending index.
@@ -277,7 +277,7 @@ public partial class TraysViewModel : ViewModelBase
         ZoomVisible = true;
     }
 
-    /// <summary>Karta opouští zásuvku: odebrat z ní, ne smazat - 9.4.5.</summary>
+    /// <summary>Karta opouští zásuvku: odebrat z ní, ne smazat.</summary>
     public async Task RemoveFromTrayAsync(TraySlot slot)
     {
         if (slot.PostcardId is not { } id) return;
@@ -349,7 +349,7 @@ public partial class TraysViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Exportuje štítky podložky do textového souboru (NEW 7). Každý řádek je
+    /// Exportuje štítky podložky do textového souboru. Každý řádek je
     /// jeden štítek - vhodný k vytisknutí a přilepení na fyzickou podložku.
     /// </summary>
     [RelayCommand]
@@ -423,6 +423,6 @@ public partial class TraysViewModel : ViewModelBase
         return index < 0 ? StorageLocationType.Drawer : CatalogTerms.StorageTypes[index];
     }
 
-    /// <summary>Lokalizovaný popisek druhu (9.3.1).</summary>
+    /// <summary>Lokalizovaný popisek druhu.</summary>
     internal static string TypeLabel(StorageLocationType t) => CatalogTerms.StorageType(t);
 }
