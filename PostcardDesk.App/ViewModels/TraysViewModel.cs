@@ -224,7 +224,7 @@ public partial class TraysViewModel : ViewModelBase
         if (_selectedLocationId is not { } locId) return;
 
         var cards = (await _storage.GetLocationPostcardsAsync(locId)).ToList();
-        var value = await _storage.GetCapacityAsync(locId);
+        var occupancy = await _storage.GetCapacityAsync(locId);
 
         Slots.Clear();
         var position = 0;
@@ -239,15 +239,15 @@ public partial class TraysViewModel : ViewModelBase
         }
 
         // Prázdné podložky se ukáží přepnutím.
-        if (ShowEmptySlots && value.Capacity is { } capacity)
+        if (ShowEmptySlots && occupancy.Capacity is { } capacity)
             for (var i = position; i < capacity; i++)
                 Slots.Add(new TraySlot(i, null, null, null, "", null, null, isEmpty: true));
 
         // The capacity text comes from the storage count, not from the number of slots drawn, so
         // it stays right while empty slots are hidden.
-        CapacityText = value.Capacity is { } cap
-            ? L.F("TraysCapacityFull", value.Count, cap, value.FreeSlots)
-            : L.F("TraysCount", value.Count);
+        CapacityText = occupancy.Capacity is { } cap
+            ? L.F("TraysCapacityFull", occupancy.Count, cap, occupancy.FreeSlots)
+            : L.F("TraysCount", occupancy.Count);
 
         var unassigned = await _storage.GetUnassignedAsync();
         Unassigned.Clear();
