@@ -76,13 +76,13 @@ public partial class StatisticsViewModel : ViewModelBase
         // Blank and missing names are dropped before counting, so they appear neither in the
         // distinct totals nor in the bars.
         var pubs  = cards.Select(c => c.PostcardType?.Publisher?.Name).Where(NotEmpty).ToList();
-        var plcs  = cards.Select(c => c.PostcardType?.Place?.Name).Where(NotEmpty).ToList();
+        var places = cards.Select(c => c.PostcardType?.Place?.Name).Where(NotEmpty).ToList();
         PublisherCount = pubs.Distinct().Count().ToString("N0", UiCulture);
-        PlaceCount = plcs.Distinct().Count().ToString("N0", UiCulture);
+        PlaceCount = places.Distinct().Count().ToString("N0", UiCulture);
 
         Fill(TopAuthorities, Bars(pubs, 6));
         Fill(ByGrade, Bars(cards.Select(c => CatalogTerms.GradeOrUnrated(c.OverallGrade)).Where(NotEmpty), 6));
-        Fill(ByPlace, Bars(plcs, 6));
+        Fill(ByPlace, Bars(places, 6));
 
         var times = cards
             .GroupBy(c => c.PostcardType?.Era ?? PostcardEra.Unknown)
