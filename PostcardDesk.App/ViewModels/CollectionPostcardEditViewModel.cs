@@ -246,8 +246,8 @@ public partial class CollectionPostcardEditViewModel : ViewModelBase
             {
                 item.IsPresent = true;
                 // Stored severities are 1-based and the list index is 0-based, so 1 maps to index
-                // 0. Out-of-range values are clamped: severity 3 on "Other", which has only two
-                // levels, lands on index 1, and 0 or less lands on index 0.
+                // 0. Out-of-range values are clamped: severity 4 or more lands on the last index, 2,
+                // and 0 or less lands on index 0.
                 item.SeverityIndex = Math.Clamp(a.Severity - 1, 0, item.Severities.Length - 1);
             }
         }
