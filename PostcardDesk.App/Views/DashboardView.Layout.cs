@@ -238,7 +238,7 @@ public partial class DashboardView : UserControl
 
         var list = new ItemsControl
         {
-            ItemTemplate = new FuncDataTemplate<RecentAcquisition>((item, _) => (Control)XamlClosure_7.Build_7(new ResourceParents(this))),
+            ItemTemplate = new FuncDataTemplate<RecentAcquisition>((item, _) => ListRows.BuildActivityRow(new ResourceParents(this))),
         };
         list.Bind(ItemsControl.ItemsSourceProperty, new Binding("RecentAcquisitions"));
         content.Children.Add(list);
@@ -317,7 +317,7 @@ public partial class DashboardView : UserControl
         {
             VerticalAlignment = VerticalAlignment.Center,
             MinWidth = 130,
-            ItemTemplate = new FuncDataTemplate<PeriodSlice>((item, _) => (Control)XamlClosure_7.Build_8(new ResourceParents(this))),
+            ItemTemplate = new FuncDataTemplate<PeriodSlice>((item, _) => ListRows.BuildLegendRow(new ResourceParents(this))),
         };
         // The legend binds to the same PeriodDistribution as the chart, so legend rows and slices
         // come from one collection.

@@ -15,7 +15,7 @@ namespace PostcardDesk.App.Views;
 public partial class DashboardView : UserControl
 {
     /// <summary>
-    /// Stands in for the XAML context the closures were compiled with: their static resources are
+    /// The parent stack the row builders' StaticResource lookups read: their static resources are
     /// looked up in the view, then in the application.
     /// </summary>
     private sealed class ResourceParents(DashboardView view) : IServiceProvider, IAvaloniaXamlIlParentStackProvider
@@ -26,13 +26,13 @@ public partial class DashboardView : UserControl
             serviceType == typeof(IAvaloniaXamlIlParentStackProvider) ? this : null;
     }
 
-    private partial class XamlClosure_7
+    private class ListRows
     {
         /// <summary>
-        /// Builds a summary tile: a fixed 36px icon column and a star column that gives the text
+        /// Builds an activity row: a fixed 36px icon column and a star column that gives the text
         /// whatever width is left.
         /// </summary>
-        public static object Build_7(IServiceProvider serviceProvider)
+        public static Grid BuildActivityRow(IServiceProvider serviceProvider)
         {
             var grid = new Grid
             {
@@ -105,7 +105,7 @@ public partial class DashboardView : UserControl
         /// Builds a legend line: the dot and value columns size to content, and the title gets
         /// the rest.
         /// </summary>
-        public static object Build_8(IServiceProvider serviceProvider)
+        public static Grid BuildLegendRow(IServiceProvider serviceProvider)
         {
             var grid = new Grid
             {
@@ -128,11 +128,11 @@ public partial class DashboardView : UserControl
             grid.Children.Add(dot);
             // The dot's brush comes from the item's ColorHex string through the converter resource.
             // If that resource is not an IValueConverter, the binding has no converter.
-            var kindBinding = new Binding("ColorHex")
+            var colorBinding = new Binding("ColorHex")
             {
                 Converter = new StaticResourceExtension("StringToBrush").ProvideValue(serviceProvider) as IValueConverter
             };
-            dot.Bind(Shape.FillProperty, kindBinding);
+            dot.Bind(Shape.FillProperty, colorBinding);
 
             var titleText = new TextBlock();
             Grid.SetColumn(titleText, 1);
