@@ -88,7 +88,7 @@ public partial class DashboardView : UserControl
         var root = new Panel();
         Content = root;
 
-        var scroll = new ScrollViewer { Background = new ImmutableSolidColorBrush(0x00FFFFFF) };
+        var scroll = new ScrollViewer { Background = Brushes.Transparent };
         root.Children.Add(scroll);
 
         var page = new StackPanel { Margin = new Thickness(28, 22, 28, 28), Spacing = 18 };
@@ -185,7 +185,7 @@ public partial class DashboardView : UserControl
 
         // The chip background stays opaque white in every theme, which keeps the coloured icon
         // readable on the tinted tile.
-        var chip = new Border { Background = new ImmutableSolidColorBrush(0xFFFFFFFF) };
+        var chip = new Border { Background = Brushes.White };
         Grid.SetColumn(chip, 0);
         chip.Classes.Add("iconChip");
         chip.Child = new Viewbox { Width = 22, Height = 22, Child = BuildIcon(iconKey, foregroundKey) };
@@ -390,7 +390,7 @@ public partial class DashboardView : UserControl
         // opens the image that was clicked.
         var enlargeButton = new Button
         {
-            Background = new ImmutableSolidColorBrush(0x00FFFFFF),
+            Background = Brushes.Transparent,
             BorderThickness = new Thickness(0),
             Padding = new Thickness(0),
             Cursor = new Cursor(StandardCursorType.Hand),
@@ -528,7 +528,7 @@ public partial class DashboardView : UserControl
         // image itself. The 40 px padding keeps the image clear of the edges.
         var closeButton = new Button
         {
-            Background = new ImmutableSolidColorBrush(0x00FFFFFF),
+            Background = Brushes.Transparent,
             BorderThickness = new Thickness(0),
             Cursor = new Cursor(StandardCursorType.Hand),
             HorizontalAlignment = HorizontalAlignment.Stretch,
