@@ -8,7 +8,7 @@ using PostcardDesk.App.Converters;
 
 namespace PostcardDesk.App.Views
 {
-    public partial class DashboardView : Avalonia.Controls.UserControl
+    public partial class DashboardView : UserControl
     {
         private void AddTileResources()
         {
