@@ -39,7 +39,7 @@ public partial class DashboardView : UserControl
                 ColumnDefinitions = new ColumnDefinitions
                 {
                     new ColumnDefinition(new GridLength(36, GridUnitType.Pixel)),
-                    new ColumnDefinition(new GridLength(1, GridUnitType.Star))
+                    new ColumnDefinition(GridLength.Star)
                 },
                 Margin = new Thickness(0, 4, 0, 4)
             };
@@ -111,9 +111,9 @@ public partial class DashboardView : UserControl
             {
                 ColumnDefinitions = new ColumnDefinitions
                 {
-                    new ColumnDefinition(new GridLength(0, GridUnitType.Auto)),
-                    new ColumnDefinition(new GridLength(1, GridUnitType.Star)),
-                    new ColumnDefinition(new GridLength(0, GridUnitType.Auto))
+                    new ColumnDefinition(GridLength.Auto),
+                    new ColumnDefinition(GridLength.Star),
+                    new ColumnDefinition(GridLength.Auto)
                 },
                 Margin = new Thickness(0, 2, 0, 2)
             };
