@@ -213,10 +213,10 @@ public partial class CollectionViewModel : ViewModelBase
         SelectedItem = Items.FirstOrDefault();
     }
     private HashSet<Guid> _favoriteTypeIds = new();
+    private readonly SemaphoreSlim _dbGate = new(1, 1);
     /// <summary>
     /// Load detail async.
     /// </summary>
-    private readonly SemaphoreSlim _dbGate = new(1, 1);
     private async Task LoadDetailAsync(CollectionListItem? item)
     {
         HasSelection = item is not null;
