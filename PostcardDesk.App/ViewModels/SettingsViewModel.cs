@@ -26,7 +26,7 @@ public partial class SettingsViewModel : ViewModelBase
     [ObservableProperty] private bool _isUpdateAvailable;
     [ObservableProperty] private bool _isCheckingUpdate;
 
-    public string AppVersion { get; } = "0.2.4";
+    public string AppVersion { get; } = PostcardDesk.Core.AppInfo.Version;
     public string VersionText => L.F("SettingsVersion",
         typeof(SettingsViewModel).Assembly.GetName().Version?.ToString(3) ?? "0.1");
     [ObservableProperty] private string _updateStatus = "";

@@ -60,7 +60,7 @@ public partial class TraysViewModel : ViewModelBase
     private string _newTrayName = "";
 
     [ObservableProperty]
-    private string _newTrayCapacity = "20";
+    private string _newTrayCapacity = DefaultCapacity.ToString();
 
     [ObservableProperty]
     private string _newTrayType = CatalogTerms.StorageType(StorageLocationType.Drawer);
